@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using Newtonsoft.Json;
+
+namespace ElsaRen.Helpers
+{
+    /// <summary>
+    /// Reply model for the device web service; message items stay untyped objects.
+    /// </summary>
+    public class CwsResponse
+    {
+        [JsonProperty("status")]
+        public string Status { get; set; }
+
+        [JsonProperty("message")]
+        public List<object> Message { get; set; }
+    }
+}

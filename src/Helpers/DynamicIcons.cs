@@ -1,0 +1,61 @@
+namespace ElsaRen.Helpers
+{
+	/// <summary>
+	/// Icon codes for one touch-panel icon set. Several names share a value (Lockclosed, Lockopen
+	/// and Security are all 21), so converting a number back to a name returns only one of them.
+	/// </summary>
+	public enum DynamicIcons
+	{
+		Airplay = 46,
+		Appletv = 48,
+		Autonomics = 143,
+		Bluray = 80,
+		Bluetooth = 161,
+		Cable = 162,
+		Camera = 34,
+		Computer = 40,
+		Directv = 72,
+		Dvd = 81,
+		Game = 37,
+		Kscape = 92,
+		Lightoff = 13,
+		Lighton = 128,
+		Lockclosed = 21,
+		Lockopen = 21,
+		Movie = 95,
+		Music = 14,
+		Ipod = 11,
+		Moviecloud = 8,
+		MusicCloud = 42,
+		Pandora = 16,
+		Power = 17,
+		Radiotower = 0,
+		Roku = 144,
+		Multitv = 25,
+		Satellite = 19,
+		Shadeclosed = 129,
+		Shadeopen = 130,
+		Siriusxm = 78,
+		Wii = 66,
+		Xbox = 70,
+		Playstation = 58,
+		Blank = 142,
+		Climate = 2,
+		Security = 21,
+		Gear = 33,
+		Fireplaceon = 137,
+		Fireplaceoff = 138,
+		Pool = 45,
+		Switchon = 76,
+		Switchoff = 76,
+		Favorite = 7,
+		Cd = 1,
+		Vcr = 64,
+		Shieldclosed = 155,
+		Shieldopen = 156,
+		Tivo = 79,
+		Amazon = 89,
+		Google = 100,
+		Record = 82
+	}
+}
