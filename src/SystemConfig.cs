@@ -100,7 +100,7 @@ namespace ElsaRen
 		
 		private void SystemEventsOnSystemStoping(object sender, EventArgs e)
 		{
-			CancelToken.Cancel();
+			CancelToken?.Cancel();
 		}
 		
 		private Logger log { get; set; }
@@ -214,7 +214,7 @@ namespace ElsaRen
 
 				GetProgram();
 
-				ProgramHelpers.CreateSystemProgram( SystemInformation, SystemEvents, LogCreater, SubIp, SourceFile );
+				ProgramHelpers.CreateSystemProgram( SystemInformation, SystemEvents, LogCreater, SubIp, SourceFile, ProgramFile, MainIp );
 
 				if (ProgramHelpers.Program != null)
 				{

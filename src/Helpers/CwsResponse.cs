@@ -8,6 +8,9 @@ namespace ElsaRen.Helpers
     /// </summary>
     public class CwsResponse
     {
+        public const string SuccessString = "Success";
+        public const string ErrorString = "Error";
+
         [JsonProperty("status")]
         public string Status { get; set; }
 

@@ -123,7 +123,7 @@ public class BridgeLoad
                 ShadesLoadPositions analogJoin = (ShadesLoadPositions)obj.JoinNumber;
                 switch (analogJoin)
                 {
-                    case ShadesLoadPositions.LoadLevel:
+                    case ShadesLoadPositions.Level:
                         LoadLevels = obj.UShortValue;
                         Helpers.ProgramHelpers.RunInHubContext<ShadesControl>(context =>
                         {

@@ -45,7 +45,7 @@ namespace ElsaRen.SignalR
 						.AllowCredentials());
 			});
 
-			services.AddMvc();
+			services.AddMvc(options => options.EnableEndpointRouting = false);
 			services.AddSignalR();
 		}
 
@@ -62,7 +62,8 @@ namespace ElsaRen.SignalR
 			app.UseStaticFiles();
 			app.UseCors("CorsPolicy");
 			app.UseMvc();
-			app.UseSignalR(options =>
+			app.UseRouting();
+			app.UseEndpoints(options =>
 			{
 				options.MapHub<Version>("/version");
 				options.MapHub<LightsControl>("/lights");

@@ -1,6 +1,5 @@
 using Crestron.SimplSharp;
 using QSCDriver.Component;
-using QSCDriver.Connectivity;
 using QSCDriver.Helpers;
 
 namespace ElsaRen.Program.AudioComponents

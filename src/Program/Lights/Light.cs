@@ -3,15 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using QSCDriver.Helpers;
-using QSCDriver.LightScene;
 using ElsaRen.Helpers;
 using ElsaRen.Program.Enums;
 using ElsaRen.Program.Lights;
 using ElsaRen.SignalR.Lights;
 using Serilog.Core;
-using NetCoreServer.Crestron.Interface;
 using Microsoft.AspNetCore.SignalR;
-using NetCoreServer.Crestron.Helpers;
 
 
 namespace ElsaRen.Program.Lights

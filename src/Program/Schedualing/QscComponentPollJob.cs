@@ -36,7 +36,7 @@ namespace ElsaRen.Program.Schedualing
 
                     break;
                 case "router":
-                    zone.AudioRouter.FirstOrDefault(x => x.Id == dataMap.GetString("id")).Poll();
+                    zone.AudioRouter.Values.FirstOrDefault(x => x.Id == dataMap.GetString("id")).Poll();
 
                     break;
                 case "roomcombiner":

@@ -1,14 +1,11 @@
 using System;
 using System.Net.Http;
-using NetCoreServer.Crestron.Interface;
 using Newtonsoft.Json;
-using QSCDriver.Helpers;
 using ElsaRen.Helpers;
 using Crestron.SimplSharpPro;
 using Crestron.SimplSharpPro.DeviceSupport;
 using Crestron.SimplSharpPro.DM;
 using Crestron.SimplSharpPro.DM.Streaming;
-using Crestron.SimplSharpPro.DM.Cards;
 
 namespace ElsaRen.Program.VideoComponents
 {

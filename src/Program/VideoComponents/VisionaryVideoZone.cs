@@ -1,6 +1,5 @@
 using System;
 using System.Net.Http;
-using NetCoreServer.Crestron.Interface;
 using Newtonsoft.Json;
 using QSCDriver.Helpers;
 using ElsaRen.Helpers;

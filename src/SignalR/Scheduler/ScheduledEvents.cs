@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.SignalR;
 using Newtonsoft.Json;
+using Quartz;
 using ElsaRen.Helpers;
 using Serilog.Core;
 using System;
@@ -30,7 +31,7 @@ namespace ElsaRen.SignalR.Scheduler
             return "/user/Schedule/" + name;
         }
 
-        public CwsResponse AddScheduleEvent(Program.Scheduling.ScheduleObject obj)
+        public CwsResponse AddScheduleEvent(ConfigFile.ScheduleObject obj)
         {
             if (string.IsNullOrEmpty(obj.Id))
             {
@@ -55,7 +56,7 @@ namespace ElsaRen.SignalR.Scheduler
             return new CwsResponse() {Status = "Success", Message = new List<dynamic>()};
         }
 
-        public CwsResponse RemoveScheduleEvent(Program.Scheduling.ScheduleObject obj)
+        public CwsResponse RemoveScheduleEvent(ConfigFile.ScheduleObject obj)
         {
             try
             {
@@ -86,7 +87,7 @@ namespace ElsaRen.SignalR.Scheduler
             }
         }
 
-        public CwsResponse UpdateScheduleEvent(Program.Scheduling.ScheduleObject obj)
+        public CwsResponse UpdateScheduleEvent(ConfigFile.ScheduleObject obj)
         {
             try
             {

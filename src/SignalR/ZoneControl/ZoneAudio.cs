@@ -2,7 +2,7 @@ using Microsoft.AspNetCore.SignalR;
 using Newtonsoft.Json;
 using RenravioInterfaces;
 using ElsaRen.Helpers;
-using ElsaRen.Helpers.ProgramHelpers;
+using ElsaRen.Program.AudioComponents;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,6 +10,8 @@ using System.Threading.Tasks;
 
 namespace ElsaRen.SignalR.ZoneControl
 {
+	using static ElsaRen.Helpers.ProgramHelpers;
+
 	/// <summary>
 	/// Hub methods share one pattern: look up the zone in Program.Zones, act, tell other clients,
 	/// and return a CwsResponse; exceptions are logged and returned as "Error" with the exception
@@ -449,7 +451,7 @@ namespace ElsaRen.SignalR.ZoneControl
 				// source id for the first router's output only, and nothing is sent when the zone
 				// has no routers.
 				var cmdStatus = zone.SetARoute(0, false);
-				IAudioRouter Aroute = null;
+				IRouter Aroute = null;
 				foreach (var a in zone.AudioRouter.Values)
 				{
 					Aroute = a;
