@@ -1,22 +1,38 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Crestron.SimplSharp;
 using Microsoft.AspNetCore.SignalR;
 using QSCDriver.Component;
 using ElsaRen.Helpers;
 using ElsaRen.SignalR.RoomCombine;
+using RenravioInterfaces;
 
 namespace ElsaRen.Program.AudioComponents
 {
     /// <summary>
     /// Forwards wall changes from the processor combiner to all SignalR RoomCombine clients.
     /// </summary>
-    public class RoomCombiner : QscCombiner
+    public class RoomCombiner : QscCombiner, IAudioRoomCombine
     {
         public RoomCombiner(RoomCombinerComponent cbnr) : base(cbnr)
         {
             cbnr.WallChanged += CbnrOnWallChanged;
         }
+
+        public int MaxWalls => RoomCombiner.MaxWalls;
+
+        public bool GetWallStatus(int wall) => RoomCombiner.GetWallStatus(wall);
+
+        public string GetWallConfigStatus(int wall) => RoomCombiner.GetWallConfig(wall);
+
+        public Dictionary<int, string> GetAllWallConfigStatus() => Enumerable.Range(1, MaxWalls).ToDictionary(w => w, GetWallConfigStatus);
+
+        public void SetWall(int wall, bool state) => RoomCombiner.SetWall(wall, state);
+
+        public void SetWallConfig(int wall, string config) => RoomCombiner.SetWallConfig(wall, config);
+
+        public void GetStatus() => RoomCombiner.Poll();
 
         private void CbnrOnWallChanged(object sender, QSCDriver.Helpers.GenericEventArgs e)
         {
