@@ -36,9 +36,6 @@ public class HandHeldSignalRBase
                              };
         Hub.Closed += async (error) =>
                       { await Task.Delay(new Random().Next(0, 5) * 1000); await Hub.StartAsync(); };
-        // Connect runs inside the base constructor, before any derived constructor body sets
-        // AudioZone.
-        Connect();
     }
 
     internal ZoneControl AudioZone { get; set; }
@@ -52,10 +49,7 @@ public class HandHeldSignalRBase
 
     public void Connect()
     {
-        // StartAsync is not awaited, so the blocking invokes below can run before either
-        // connection is up.
-        Hub.StartAsync();
-        SourcesHub.StartAsync();
+        Task.WaitAll(Hub.StartAsync(), SourcesHub.StartAsync());
         // Pushed updates go through the same filter as the first fetch, so only this zone's ring
         // changes Channels.
         Hub.On<string, List<string>>("ChannelRingUpdated", ProcessChannelChanged);
@@ -162,6 +156,9 @@ public class Hr310Controller : HandHeldSignalRBase
         Remote.Custom6.UserObject = new Action(() => { CustomButton(6); });
         Remote.Custom7.UserObject = new Action(() => { CustomButton(7); });
         Remote.Custom8.UserObject = new Action(() => { CustomButton(8); });
+
+        // Connects once AudioZone is set: the ring is looked up by the zone's id.
+        Connect();
     }
 
     public string Id { get; set; }
@@ -186,6 +183,7 @@ public class Hr310Controller : HandHeldSignalRBase
     {
         // Custom button n routes to Channels[n - 1], so button 8 needs at least eight channels.
         var prevId = Channels[index - 1];
+        CurrentSourceId = prevId;
         // All stops at the first display whose SetRoute returns false.
         AudioZone.VideoDisplays.All(components => components.SetRoute(prevId));
     }
@@ -197,6 +195,7 @@ public class Hr310Controller : HandHeldSignalRBase
         // IndexOf gives -1 when the current source is missing, so this routes to the first
         // channel; at the last channel the index runs past the end.
         var nxtId = Channels[Channels.IndexOf(CurrentSourceId) + 1];
+        CurrentSourceId = nxtId;
         AudioZone.VideoDisplays.All(components => components.SetRoute(nxtId));
     }
 
@@ -205,6 +204,7 @@ public class Hr310Controller : HandHeldSignalRBase
         // At the first channel, or when the source is missing, the index drops below zero and
         // throws.
         var prevId = Channels[Channels.IndexOf(CurrentSourceId) - 1];
+        CurrentSourceId = prevId;
         AudioZone.VideoDisplays.All(components => components.SetRoute(prevId));
     }
 

@@ -157,6 +157,8 @@ public class Shade
 
     public void SetLoadLevelPercent(string loadid, int level)
     {
+        QSCDriver.Helpers.AnalogScaler scaler = new AnalogScaler(0, 65535, 0, 100);
+        this.Loads[loadid].SetLevel(scaler.GetScale(level), 10);
     }
 
     public ushort GetLoadLevelActual(string loadid)

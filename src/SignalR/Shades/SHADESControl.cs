@@ -16,6 +16,11 @@ namespace ElsaRen.SignalR.Shades
             return "shades";
         }
 
+        private static Program.Shades.Shade ShadeOfLoad(string loadid)
+        {
+            return ProgramHelpers.Program.LightsAndShades.Values.First(shade => shade.Loads.ContainsKey(loadid));
+        }
+
         public CwsResponse SetAreaPercent(string zoneid, int level)
         {
             List<dynamic> tMessage;
@@ -92,6 +97,7 @@ namespace ElsaRen.SignalR.Shades
             var tStatus = "Error";
             try
             {
+                ShadeOfLoad(loadid).SetLoadLevelPercent(loadid, level);
                 tMessage = new List<dynamic>();
                 tStatus = "Success";
                 return new CwsResponse { Status = tStatus, Message = tMessage };
@@ -115,6 +121,7 @@ namespace ElsaRen.SignalR.Shades
             var tStatus = "Error";
             try
             {
+                ShadeOfLoad(loadid).SetLoadLevelActual(loadid, level);
                 tMessage = new List<dynamic>();
                 tStatus = "Success";
                 return new CwsResponse { Status = tStatus, Message = tMessage };
@@ -152,6 +159,7 @@ namespace ElsaRen.SignalR.Shades
                 if (ProgramHelpers.Program.LightsAndShades.ContainsKey(zoneid))
                 {
                     var zone = ProgramHelpers.Program.LightsAndShades[zoneid];
+                    tMessage.Add(zone.GetAreaLoads());
                     tStatus = "Success";
                 }
 
@@ -176,6 +184,8 @@ namespace ElsaRen.SignalR.Shades
             var tStatus = "Error";
             try
             {
+                tMessage.Add(ShadeOfLoad(loadid).GetLoadLevelActual(loadid));
+                tStatus = "Success";
                 return new CwsResponse { Status = tStatus, Message = tMessage };
             }
             catch (Exception e)

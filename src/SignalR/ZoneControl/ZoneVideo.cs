@@ -1,10 +1,6 @@
-using ElsaRen.DB;
 using ElsaRen.Helpers;
-using ElsaRen.NodeServerLogic;
-using ElsaRen.NodeServerLogic.Schedulers;
 using ElsaRen.Program.VideoComponents;
 using ElsaRen.Program.VideoWalls;
-using ElsaRen.Standard_Traits;
 using RenravioInterfaces;
 using Serilog.Core;
 using System.Collections.Generic;
@@ -380,11 +376,11 @@ namespace ElsaRen.SignalR.ZoneControl
             {
                 log.Debug("Turning Display " + displayid + " Off");
                 VideoComponents this_display = ProgramHelpers.Program.Displays[displayid];
-                
+                this_display.DisplayOff();
                 return new CwsResponse
                 {
                     Status = "Success",
-                    Message = new List<object>() {new { CurrentSource = this_display.DisplayOff() }}
+                    Message = new List<object>() {new { CurrentSource = this_display.GetRoute() }}
                 };
             }
             catch (System.Exception ex)
@@ -532,7 +528,7 @@ namespace ElsaRen.SignalR.ZoneControl
                     if (previewinput == 0)
                         toReturn.Add(layer, "00000000-0000-0000-0000-000000000000");
                     else
-                        toReturn.Add(layer, display.AvailableSources.Find(x => x.Input == wall.PreviewLayerInfo[previewinput]).Id);
+                        toReturn.Add(layer, display.AvailableSources.Find(x => x.Input == wall.PreviewLayerInfo[previewinput])?.Id ?? "00000000-0000-0000-0000-000000000000");
                 }
                 else
                 {
@@ -540,7 +536,7 @@ namespace ElsaRen.SignalR.ZoneControl
                     if (programInput == 0)
                         toReturn.Add(layer, "00000000-0000-0000-0000-000000000000");
                     else
-                        toReturn.Add(layer, display.AvailableSources.Find(x => x.Input == wall.ProgramLayerInfo[programInput]).Id);
+                        toReturn.Add(layer, display.AvailableSources.Find(x => x.Input == wall.ProgramLayerInfo[programInput])?.Id ?? "00000000-0000-0000-0000-000000000000");
                 }
             }
 
