@@ -14,7 +14,7 @@ namespace ElsaRen.Tests
           Audio: { IpAddress: '127.0.0.1', Port: 'A1' },
           Light: { IpAddress: '127.0.0.1', Port: 'A2' },
           Shade: { IpAddress: '127.0.0.1', Port: 'A3' },
-          Sources: [ { Id: 'src-a', IpAddress: '127.0.0.1', Port: '31' }, { Id: 'src-b', IpAddress: '127.0.0.1', Port: '32' } ],
+          Sources: [ { Id: 'src-a', IpAddress: '127.0.0.1', Port: '31' }, { Id: 'src-b', IpAddress: 'localhost', Port: '32' } ],
           Zones: [
             { Id: 'zone1', Name: 'Lobby', MainVolumeName: 'lobby-gain',
               AudioControls: [

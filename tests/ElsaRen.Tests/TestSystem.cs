@@ -98,14 +98,14 @@ namespace ElsaRen.Tests
         /// <summary>
         /// Starts listening for one event of a hub; the task ends with its arguments.
         /// </summary>
-        public static Task<object[]> Next(HubConnection connection, string method, int arguments)
+        public static Task<JsonElement[]> Next(HubConnection connection, string method, int arguments)
         {
-            var received = new TaskCompletionSource<object[]>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var received = new TaskCompletionSource<JsonElement[]>(TaskCreationOptions.RunContinuationsAsynchronously);
             IDisposable subscription = null;
             subscription = connection.On(method, Enumerable.Repeat(typeof(JsonElement), arguments).ToArray(), args =>
             {
                 subscription.Dispose();
-                received.TrySetResult(args);
+                received.TrySetResult(args.Cast<JsonElement>().ToArray());
                 return Task.CompletedTask;
             });
             return received.Task.WaitAsync(TimeSpan.FromSeconds(10));
