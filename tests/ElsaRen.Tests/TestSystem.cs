@@ -31,6 +31,8 @@ namespace ElsaRen.Tests
 
         public static string Url { get; private set; }
 
+        public static Logs Log { get; private set; }
+
         public class Logs : RenravioInterfaces.ILogger, ILogEventSink
         {
             public List<string> Messages { get; } = new();
@@ -63,7 +65,8 @@ namespace ElsaRen.Tests
             port = port == 0 ? FreePort() : port;
             var programJson = JsonConvert.SerializeObject(new { Id = Guid.NewGuid(), Program = program ?? Config.Program() });
             var sourcesJson = JsonConvert.SerializeObject(sources ?? Config.SourceList());
-            ProgramHelpers.CreateSystemProgram(null, null, new Logs(), Address(port),
+            Log = new Logs();
+            ProgramHelpers.CreateSystemProgram(null, null, Log, Address(port),
                 JsonConvert.DeserializeObject<SourceMainConfig>(sourcesJson), JsonConvert.DeserializeObject<ProgramJson>(programJson), mainIp);
             Url = $"http://127.0.0.1:{port}";
             return ProgramHelpers.Program;
@@ -81,8 +84,13 @@ namespace ElsaRen.Tests
         /// </summary>
         public static JsonElement Message(JsonElement response, string status = "Success", int index = 0)
         {
-            Assert.Equal(status, response.GetProperty("status").GetString());
+            Status(response, status);
             return response.GetProperty("message")[index];
+        }
+
+        public static void Status(JsonElement response, string status)
+        {
+            Assert.Equal(status, response.GetProperty("status").GetString());
         }
 
         public static void WaitFor(Func<bool> condition, int seconds = 10)

@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using System.Threading;
+using System.Threading.Tasks;
+using ElsaRen.ConfigFile;
+using ElsaRen.Program.AudioComponents;
+using Microsoft.AspNetCore.SignalR.Client;
+using Xunit;
+using static ElsaRen.Tests.TestSystem;
+
+namespace ElsaRen.Tests
+{
+    public class ScheduleTests
+    {
+        private static ScheduleObject Event(string id, bool enabled, string zone, string volume) => new()
+        {
+            Id = id, Name = id, Enabled = enabled, Cron = "* * * * * ?",
+            actions = new List<ActionsObject>
+            {
+                new() { Type = "Volume", parameters = new List<string> { zone, volume } },
+                new() { Type = "Dance", parameters = new List<string>() }
+            }
+        };
+
+        [Fact]
+        public async Task SavedEventsFireAndSurviveARestart()
+        {
+            var id = "volume-" + Guid.NewGuid();
+            var off = "off-" + Guid.NewGuid();
+            try
+            {
+                var program = Build();
+                var client = await Connect("/events");
+                Status(await client.InvokeAsync<JsonElement>("AddScheduleEvent", Event(id, true, "zone2", "35")), "Success");
+                Status(await client.InvokeAsync<JsonElement>("AddScheduleEvent", Event(off, false, "zone1", "99")), "Success");
+                Assert.True(File.Exists($"/user/Schedule/{id}.json"));
+                WaitFor(() => program.Zones["zone2"].GetVolumePercent() == 35);
+                WaitFor(() => Log.Messages.Contains($"Unknown action \"Dance\" in schedule \"{id}\""));
+                var saved = (await client.InvokeAsync<JsonElement>("GetAllScheduleEvent")).GetProperty("message");
+                Assert.Contains(saved.EnumerateArray(), e => e.GetString().Contains(id));
+
+                // Built again, the program schedules the saved events once more.
+                program = Build();
+                client = await Connect("/events");
+                WaitFor(() => program.Zones["zone2"].GetVolumePercent() == 35);
+                Status(await client.InvokeAsync<JsonElement>("UpdateScheduleEvent", Event(id, true, "zone2", "60")), "Success");
+                WaitFor(() => program.Zones["zone2"].GetVolumePercent() == 60);
+                Assert.Equal(0, program.Zones["zone1"].GetVolumePercent());
+
+                // Every QSC component of a zone is polled.
+                var zone = program.Zones["zone1"];
+                WaitFor(() => zone.Gain.All(g => ((QscGain)g).Gain.PollCount > 0) &&
+                              zone.AudioRouter.Values.All(r => ((QscRouter)r).Router.PollCount > 0) &&
+                              zone.Mixer[0].Mixer.PollCount > 0 && zone.AudioCombiner[0].RoomCombiner.PollCount > 0 &&
+                              zone.Toggles[0].Toggle.PollCount > 0 && zone.PhantomPowers[0].InputComponent.PollCount > 0);
+
+                var outside = Event("../" + id, true, "zone2", "1");
+                Status(await client.InvokeAsync<JsonElement>("UpdateScheduleEvent", outside), "Error");
+                Status(await client.InvokeAsync<JsonElement>("RemoveScheduleEvent", outside), "Error");
+                Assert.False(File.Exists($"/user/{id}.json"));
+
+                Status(await client.InvokeAsync<JsonElement>("RemoveScheduleEvent", Event(id, true, "zone2", "60")), "Success");
+                Assert.False(File.Exists($"/user/Schedule/{id}.json"));
+                program.Zones["zone2"].SetVolumePercent(10, 0);
+                Thread.Sleep(1500);
+                Assert.Equal(10, program.Zones["zone2"].GetVolumePercent());
+            }
+            finally
+            {
+                File.Delete($"/user/Schedule/{id}.json");
+                File.Delete($"/user/Schedule/{off}.json");
+            }
+        }
+    }
+}
