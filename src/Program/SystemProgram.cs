@@ -56,7 +56,11 @@ namespace ElsaRen.Program
                 if (settings == null) continue;
                 eiscs[type] = new Eisc(Convert.ToUInt32(settings.Port, 16), settings.IpAddress, Cs);
                 eiscs[type].Register();
-                eiscs[type].StringOutputChange += EiscOnStringOutputChange;
+            }
+
+            if (eiscs.TryGetValue(EiscTypes.Lights, out var lightsEisc))
+            {
+                lightsEisc.StringOutputChange += LightsEiscOnStringOutputChange;
             }
 
             Gateways = All(config.Gateways).ToDictionary(g => g.Id, g =>
@@ -214,10 +218,10 @@ namespace ElsaRen.Program
         }
 
         /// <summary>
-        /// A string from the other processor goes to the intersystem of the light area or load that
-        /// owns its line.
+        /// A string on a line of the lights EISC goes to the intersystem of the light area or load that
+        /// owns the line.
         /// </summary>
-        private void EiscOnStringOutputChange(uint line, string value)
+        private void LightsEiscOnStringOutputChange(uint line, string value)
         {
             foreach (var light in Lights.Values)
             {
