@@ -87,11 +87,9 @@ namespace Crestron.SimplSharpPro
     {
         public GenericBase(uint id, CrestronControlSystem controlSystem)
         {
-            ID = id;
             ControlSystem = controlSystem;
         }
 
-        public uint ID { get; }
         public string RegistrationFailureReason { get; } = string.Empty;
         internal CrestronControlSystem ControlSystem { get; }
 
@@ -214,10 +212,8 @@ namespace Crestron.SimplSharpPro.DeviceSupport
     {
         public Eisc(uint ipId, string ipAddress, CrestronControlSystem controlSystem) : base(ipId, controlSystem)
         {
-            IpAddress = ipAddress;
         }
 
-        public string IpAddress { get; }
         public CrestronCollection<StringInputSig> StringInput { get; } = new();
 
         /// <summary>

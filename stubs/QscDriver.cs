@@ -1,6 +1,7 @@
 // Stand-in for the QSC Q-SYS core and its driver, QSCDriver. The components keep their values as a
 // core would: what is set is what is read back. Gains convert between percent and dB over one fixed
-// range (-100 dB to +20 dB); Poll counts the status requests the program makes.
+// range (-100 dB to +20 dB). Mixers have four inputs and four outputs, combiners four walls; Poll
+// counts the status requests the program makes.
 using System;
 using System.Collections.Generic;
 using QSCDriver.Helpers;
@@ -49,10 +50,8 @@ namespace QSCDriver.Component
     {
         protected Component(string name)
         {
-            Name = name;
         }
 
-        public string Name { get; }
         public int PollCount { get; private set; }
 
         public void Poll()
@@ -64,7 +63,7 @@ namespace QSCDriver.Component
     /// <summary>
     /// One gain level, kept both in percent and in dB.
     /// </summary>
-    public class Level
+    internal class Level
     {
         private static readonly AnalogScaler ToDb = new AnalogScaler(-100, 20, 0, 100);
         private static readonly AnalogScaler ToPercent = new AnalogScaler(0, 100, -100, 20);
@@ -152,8 +151,8 @@ namespace QSCDriver.Component
         {
         }
 
-        public int MaxInputs { get; set; } = 4;
-        public int MaxOutputs { get; set; } = 4;
+        public int MaxInputs { get; } = 4;
+        public int MaxOutputs { get; } = 4;
 
         // Inputs are kept under (input, 0), outputs under (0, output), crosspoints under both.
         private Level At(int input, int output)
@@ -193,7 +192,7 @@ namespace QSCDriver.Component
         {
         }
 
-        public int MaxWalls { get; set; } = 4;
+        public int MaxWalls { get; } = 4;
 
         public event EventHandler<GenericEventArgs> WallChanged;
 
