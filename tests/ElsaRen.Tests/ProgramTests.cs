@@ -1,6 +1,7 @@
 using System.Net.Http;
 using System.Reflection;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using ElsaRen.Helpers;
 using Microsoft.AspNetCore.SignalR.Client;
@@ -30,8 +31,7 @@ namespace ElsaRen.Tests
             var http = new HttpClient();
             Assert.Matches("signalr_connected_clients\\{hub_name=\"version\"[^}]*\\} 1", await http.GetStringAsync(Url + "/metrics"));
             await client.DisposeAsync();
-            WaitFor(() => http.GetStringAsync(Url + "/metrics").Result.Contains("hub_name=\"version\"") &&
-                          System.Text.RegularExpressions.Regex.IsMatch(http.GetStringAsync(Url + "/metrics").Result, "signalr_connected_clients\\{hub_name=\"version\"[^}]*\\} 0"));
+            WaitFor(() => Regex.IsMatch(http.GetStringAsync(Url + "/metrics").Result, "signalr_connected_clients\\{hub_name=\"version\"[^}]*\\} 0"));
         }
     }
 }
