@@ -13,7 +13,7 @@ namespace ElsaRen.Program
     /// </summary>
     public class ZoneControl
     {
-        private const string NoSource = "00000000-0000-0000-0000-000000000000";
+        public const string NoSource = "00000000-0000-0000-0000-000000000000";
 
         public ZoneControl(ZoneConfig config, List<VideoComponents.VideoComponents> displays)
         {

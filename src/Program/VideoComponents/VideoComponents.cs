@@ -13,8 +13,6 @@ namespace ElsaRen.Program.VideoComponents
     /// </summary>
     public class VideoComponents
     {
-        private const string NoSource = "00000000-0000-0000-0000-000000000000";
-
         private readonly IVideoControl endpoint;
         private readonly DisplayControl control;
         private readonly List<SourceJson> sources;
@@ -46,7 +44,7 @@ namespace ElsaRen.Program.VideoComponents
         public string Id { get; }
         public string Name { get; }
         public List<ZoneSourceConfig> AvailableSources { get; }
-        public string CurrentSource { get; private set; } = NoSource;
+        public string CurrentSource { get; private set; } = ZoneControl.NoSource;
 
         private ControlCommands Commands => control.ControlCommands ?? new ControlCommands();
 
@@ -55,7 +53,7 @@ namespace ElsaRen.Program.VideoComponents
         /// </summary>
         public bool SetRoute(string sourceId)
         {
-            if (sourceId == NoSource)
+            if (sourceId == ZoneControl.NoSource)
             {
                 return DisplayOff();
             }
@@ -83,7 +81,7 @@ namespace ElsaRen.Program.VideoComponents
         {
             Send(Commands.PowerOff);
             endpoint.VideoOff();
-            CurrentSource = NoSource;
+            CurrentSource = ZoneControl.NoSource;
             return true;
         }
 
