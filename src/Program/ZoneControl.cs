@@ -104,12 +104,12 @@ namespace ElsaRen.Program
         }
 
         /// <summary>
-        /// Input 0 routes off. A stereo source goes to every router of the zone, any other to the
-        /// first.
+        /// Input 0 routes every router of the zone off. A stereo source goes to every router of the
+        /// zone, any other to the first.
         /// </summary>
         public bool SetARoute(int input, bool? stereo)
         {
-            var routers = AudioRouter.Values.Take(stereo == true ? AudioRouter.Count : 1).ToList();
+            var routers = AudioRouter.Values.Take(stereo == true || input == 0 ? AudioRouter.Count : 1).ToList();
             routers.ForEach(r => r.SetRoute(input));
             return routers.Count > 0;
         }

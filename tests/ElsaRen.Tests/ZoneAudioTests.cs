@@ -50,9 +50,10 @@ namespace ElsaRen.Tests
             reply = await client.InvokeAsync<JsonElement>("SetAudioRoute", "zone1", NoSource);
             Assert.Equal(NoSource, Message(reply, index: 1).GetProperty("route_5002").GetString());
             Assert.Equal(0, routers["r1"].GetRoute());
-            await client.InvokeAsync<JsonElement>("SetAudioRoute", "zone1", "src-b");
+            await client.InvokeAsync<JsonElement>("SetAudioRoute", "zone1", "src-a");
             reply = await client.InvokeAsync<JsonElement>("SetAudioRouteOff", "zone1");
             Assert.Equal(NoSource, Message(reply, index: 1).GetProperty("route_5002").GetString());
+            Assert.Equal(new[] { 0.0, 0.0 }, routers.Values.Select(r => r.GetRoute()));
 
             Assert.Equal(new[] { "src-b", "src-c" }, (await client.InvokeAsync<JsonElement>("GetAvailableSources", "zone2"))
                 .GetProperty("message").EnumerateArray().Select(s => s.GetString()));
