@@ -22,7 +22,7 @@ namespace ElsaRen.Tests
             await client.InvokeAsync<JsonElement>("SetMixerGainOutputDb", "mix1", 2, -10, 0);
             await client.InvokeAsync<JsonElement>("SetMixerCrosspointGainDb", "mix1", 3, 4, -70, 0);
             await client.InvokeAsync<JsonElement>("SetMixerInputMute", "mix1", 2, true);
-            changed = Next(other, "MixerInputMuteChanges", 3);
+            changed = Next(other, "MixerOutputMuteChanges", 3);
             await client.InvokeAsync<JsonElement>("SetMixerOutputMute", "mix1", 1, true);
             Assert.True((await changed)[2].GetBoolean());
 

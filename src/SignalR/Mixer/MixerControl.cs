@@ -190,7 +190,7 @@ namespace ElsaRen.SignalR.Mixer
             {
                 var mix = ProgramHelpers.Program.GetMixer(mixerid);
                 mix.SetOutputMute(output, value);
-                await Clients.Others.SendAsync("MixerInputMuteChanges", mixerid, output, mix.GetOutputMute(output));
+                await Clients.Others.SendAsync("MixerOutputMuteChanges", mixerid, output, mix.GetOutputMute(output));
 
                 status = CwsResponse.SuccessString;
                 message = new List<object>();
