@@ -132,8 +132,9 @@ namespace ElsaRen.Program
         internal IServiceProvider Services => host?.Services;
 
         /// <summary>
-        /// Starts the web host, the scheduler with the saved events and the poll jobs, then the
-        /// handheld remotes, which reach the main system at mainIp.
+        /// Starts the web host, the scheduler with the saved events (one that cannot be scheduled is
+        /// logged and passed over) and the poll jobs, then the handheld remotes, which reach the main
+        /// system at mainIp.
         /// </summary>
         public void Start(IpAddressData mainIp)
         {
@@ -160,7 +161,17 @@ namespace ElsaRen.Program
                 Schedule<VisionaryPoll>(id, new JobDataMap { { "id", id } });
             }
 
-            ScheduleController.GetAllScheduleEvents().ForEach(e => ScheduleController.AddSheduleEvent(e));
+            foreach (var saved in ScheduleController.GetAllScheduleEvents())
+            {
+                try
+                {
+                    ScheduleController.AddSheduleEvent(saved);
+                }
+                catch (Exception e)
+                {
+                    LogCreater.GenerateLogger("SystemProgram").Error(e, "Unable to schedule saved event {Id}", saved.Id);
+                }
+            }
 
             remotes = All(config.Hr310S).Select(r => new Hr310Controller(r.ZoneId, r.GatewayId, r.RfId, r.ButtonConfig, mainIp)).ToList();
         }

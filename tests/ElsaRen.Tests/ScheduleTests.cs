@@ -30,6 +30,7 @@ namespace ElsaRen.Tests
         {
             var id = "volume-" + Guid.NewGuid();
             var off = "off-" + Guid.NewGuid();
+            var badCron = "bad-cron-" + Guid.NewGuid();
             try
             {
                 var program = Build();
@@ -42,10 +43,16 @@ namespace ElsaRen.Tests
                 var saved = (await client.InvokeAsync<JsonElement>("GetAllScheduleEvent")).GetProperty("message");
                 Assert.Contains(saved.EnumerateArray(), e => e.GetString().Contains(id));
 
-                // Built again, the program schedules the saved events once more.
+                // Built again, the program schedules the saved events once more, passing over one
+                // whose cron it cannot schedule.
+                var bad = Event(badCron, true, "zone1", "99");
+                bad.Cron = "not a cron";
+                Status(await client.InvokeAsync<JsonElement>("UpdateScheduleEvent", bad), "Error");
+                Assert.True(File.Exists($"/user/Schedule/{badCron}.json"));
                 program = Build();
                 client = await Connect("/events");
                 WaitFor(() => program.Zones["zone2"].GetVolumePercent() == 35);
+                Assert.Contains($"Unable to schedule saved event \"{badCron}\"", Log.Messages);
                 Status(await client.InvokeAsync<JsonElement>("UpdateScheduleEvent", Event(id, true, "zone2", "60")), "Success");
                 WaitFor(() => program.Zones["zone2"].GetVolumePercent() == 60);
                 Assert.Equal(0, program.Zones["zone1"].GetVolumePercent());
@@ -72,6 +79,7 @@ namespace ElsaRen.Tests
             {
                 File.Delete($"/user/Schedule/{id}.json");
                 File.Delete($"/user/Schedule/{off}.json");
+                File.Delete($"/user/Schedule/{badCron}.json");
             }
         }
     }
