@@ -46,7 +46,7 @@ namespace ElsaRen.SignalR
 			});
 
 			services.AddMvc(options => options.EnableEndpointRouting = false);
-			services.AddSignalR();
+			services.AddSignalR().AddNewtonsoftJsonProtocol();
 		}
 
 		public void Configure(IApplicationBuilder app, IHostingEnvironment env)

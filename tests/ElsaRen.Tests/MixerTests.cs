@@ -39,10 +39,10 @@ namespace ElsaRen.Tests
             Assert.Equal(4, Message(status).GetProperty("maxInputs").GetInt32());
             Assert.True(Message(status, index: 3).GetProperty("inputMutes")[1].GetBoolean());
             Assert.Equal(-10, Message(status, index: 4).GetProperty("outputGains")[1].GetDouble());
-            Assert.Equal(-70, Message(status, index: 6).GetProperty("crosspointGain").GetProperty("Input 3")[3].GetDouble());
+            Assert.Equal(-70, Message(status, index: 6).GetProperty("crosspointGain").GetProperty("input 3")[3].GetDouble());
 
             var map = Message(await client.InvokeAsync<JsonElement>("GetMixerMap", "mix1"));
-            Assert.Equal("zone2", map.GetProperty("inMap")[0].GetProperty("zoneId").GetString());
+            Assert.Equal("zone2", map.GetProperty("inMap")[0].GetProperty("zoneID").GetString());
             Message((await client.InvokeAsync<JsonElement>("GetMixerMapDict", new[] { "nowhere" })).GetProperty("nowhere"), "Error");
 
             var patch = Next(other, "NewPatchInfo", 1);
