@@ -132,14 +132,16 @@ namespace ElsaRen.Program
         internal IServiceProvider Services => host?.Services;
 
         /// <summary>
-        /// Starts the web host, the scheduler with the saved events (one that cannot be scheduled is
-        /// logged and passed over) and the poll jobs, then the handheld remotes, which reach the main
-        /// system at mainIp.
+        /// Starts the web host, whose hubs take browser pages only from this processor's and the main
+        /// system's hosts, the scheduler with the saved events (one that cannot be scheduled is logged
+        /// and passed over) and the poll jobs, then the handheld remotes, which reach the main system
+        /// at mainIp.
         /// </summary>
         public void Start(IpAddressData mainIp)
         {
             host = new HostBuilder().ConfigureWebHost(web => web.UseKestrel()
-                .UseUrls($"http://{subIp.IpAddress}:{subIp.Webport}").UseStartup<Startup>()).Build();
+                .UseUrls($"http://{subIp.IpAddress}:{subIp.Webport}")
+                .UseSetting("SystemHosts", $"{subIp.IpAddress};{mainIp?.IpAddress}").UseStartup<Startup>()).Build();
             host.Start();
 
             LogProvider.SetCurrentLogProvider(new CrestronLogProvider());

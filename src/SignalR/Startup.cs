@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Configuration;
@@ -41,7 +43,9 @@ namespace ElsaRen.SignalR
 			services.AddCors(options =>
 			{
 				options.AddPolicy("CorsPolicy",
-					builder => builder.AllowAnyHeader().AllowAnyMethod().SetIsOriginAllowed((host) => true)
+					builder => builder.AllowAnyHeader().AllowAnyMethod()
+						.SetIsOriginAllowed(origin => Uri.TryCreate(origin, UriKind.Absolute, out var uri)
+						                              && Configuration["SystemHosts"].Split(';').Contains(uri.Host))
 						.AllowCredentials());
 			});
 
@@ -74,6 +78,7 @@ namespace ElsaRen.SignalR
 				options.MapHub<ShadesControl>("/shades");
 				options.MapHub<SourceControl.SourceControl>("/sourcecontrol");
 				options.MapHub<SourceInfo>("/sourceinfo");
+				options.MapHub<ZoneControl.Visionary>("/visionary");
 				options.MapHub<ZoneAudio>("/zoneaudio");
 				options.MapHub<ZoneVideo>("/zonevideo");
 			});

@@ -32,6 +32,14 @@ namespace ElsaRen.Tests
             Assert.Matches("signalr_connected_clients\\{hub_name=\"version\"[^}]*\\} 1", await http.GetStringAsync(Url + "/metrics"));
             await client.DisposeAsync();
             WaitFor(() => Regex.IsMatch(http.GetStringAsync(Url + "/metrics").Result, "signalr_connected_clients\\{hub_name=\"version\"[^}]*\\} 0"));
+
+            // A page from this processor may reach the hubs from a browser; one from another site may not.
+            foreach (var (origin, allowed) in new[] { ("http://127.0.0.1:8080", true), ("http://example.com", false) })
+            {
+                var negotiate = new HttpRequestMessage(HttpMethod.Post, Url + "/version/negotiate?negotiateVersion=1");
+                negotiate.Headers.Add("Origin", origin);
+                Assert.Equal(allowed, (await http.SendAsync(negotiate)).Headers.Contains("Access-Control-Allow-Origin"));
+            }
         }
     }
 }

@@ -7,7 +7,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using ElsaRen.ConfigFile;
 using ElsaRen.Program.AudioComponents;
+using ElsaRen.Program.Schedualing;
+using Microsoft.AspNetCore.SignalR;
 using Microsoft.AspNetCore.SignalR.Client;
+using Newtonsoft.Json;
+using Quartz.Logging;
 using Xunit;
 using static ElsaRen.Tests.TestSystem;
 
@@ -31,6 +35,7 @@ namespace ElsaRen.Tests
             var id = "volume-" + Guid.NewGuid();
             var off = "off-" + Guid.NewGuid();
             var badCron = "bad-cron-" + Guid.NewGuid();
+            var twinId = "twin-" + Guid.NewGuid();
             try
             {
                 var program = Build();
@@ -43,12 +48,24 @@ namespace ElsaRen.Tests
                 var saved = (await client.InvokeAsync<JsonElement>("GetAllScheduleEvent")).GetProperty("message");
                 Assert.Contains(saved.EnumerateArray(), e => e.GetString().Contains(id));
 
-                // Built again, the program schedules the saved events once more, passing over one
-                // whose cron it cannot schedule.
+                // An event whose Name is taken, or an update that names no scheduled event, is refused
+                // and leaves the saved files as they were.
+                var twin = Event(twinId, true, "zone1", "99");
+                twin.Name = id;
+                await Assert.ThrowsAsync<HubException>(() => client.InvokeAsync<JsonElement>("AddScheduleEvent", twin));
+                Assert.False(File.Exists($"/user/Schedule/{twinId}.json"));
+                var renamed = Event(id, true, "zone2", "70");
+                renamed.Name = "renamed-" + id;
+                Status(await client.InvokeAsync<JsonElement>("UpdateScheduleEvent", renamed), "Error");
+                Assert.DoesNotContain("renamed-", File.ReadAllText($"/user/Schedule/{id}.json"));
                 var bad = Event(badCron, true, "zone1", "99");
                 bad.Cron = "not a cron";
                 Status(await client.InvokeAsync<JsonElement>("UpdateScheduleEvent", bad), "Error");
-                Assert.True(File.Exists($"/user/Schedule/{badCron}.json"));
+                Assert.False(File.Exists($"/user/Schedule/{badCron}.json"));
+
+                // Built again, the program schedules the saved events once more, passing over one
+                // whose cron it cannot schedule.
+                File.WriteAllText($"/user/Schedule/{badCron}.json", JsonConvert.SerializeObject(bad));
                 program = Build();
                 client = await Connect("/events");
                 WaitFor(() => program.Zones["zone2"].GetVolumePercent() == 35);
@@ -80,7 +97,29 @@ namespace ElsaRen.Tests
                 File.Delete($"/user/Schedule/{id}.json");
                 File.Delete($"/user/Schedule/{off}.json");
                 File.Delete($"/user/Schedule/{badCron}.json");
+                File.Delete($"/user/Schedule/{twinId}.json");
             }
+        }
+
+        [Fact]
+        public void QuartzLoggersKeepTheirNames()
+        {
+            var provider = new CrestronLogProvider();
+            var first = provider.GetLogger("quartz-first");
+            provider.GetLogger("quartz-second");
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                first(LogLevel.Info, () => "started", null);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+
+            Assert.Contains("quartz-first: started", output.ToString());
         }
     }
 }

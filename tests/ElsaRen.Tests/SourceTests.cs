@@ -22,6 +22,7 @@ namespace ElsaRen.Tests
             Assert.Equal("Cable", Message(await info.InvokeAsync<JsonElement>("GetSourceInfo", "src-a")).GetProperty("info").GetProperty("info").GetProperty("name").GetString());
             Assert.Contains("Radio", await info.InvokeAsync<string>("GetSourceInfoRaw", "src-c"));
             Assert.Equal("", await info.InvokeAsync<string>("GetSourceInfoRaw", "nowhere"));
+            Status(await info.InvokeAsync<JsonElement>("GetSourceInfo", "nowhere"), "Error");
             Assert.True(Message(await info.InvokeAsync<JsonElement>("CheckSourceControlable", "src-a")).GetProperty("controllable").GetBoolean());
             var controllable = await info.InvokeAsync<JsonElement>("checkSourceControlableDict", new[] { "src-c", "nowhere" });
             Assert.False(Message(controllable.GetProperty("src-c")).GetProperty("controllable").GetBoolean());

@@ -51,6 +51,14 @@ namespace ElsaRen.Tests
             Assert.Equal("POF", tv.SerialSent.Last());
             Assert.False(tv.VideoEnabled);
 
+            // A poller reports a decoder's status: the stream host it plays sets the display's source,
+            // and a failed poll is logged.
+            var visionary = await Connect("/visionary");
+            await visionary.InvokeAsync("UpdateVisionary", new { DisplayId = "disp1", Success = true, Response = "{\"StreamHost\":\"127.0.0.1\"}" });
+            Assert.Equal("src-a", program.Displays["disp1"].GetRoute());
+            await visionary.InvokeAsync("UpdateVisionary", new { DisplayId = "disp1", Success = false });
+            Assert.Contains("Display \"disp1\" did not answer its poll", Log.Messages);
+
             Assert.Equal(new[] { "src-a", "src-b" }, (await client.InvokeAsync<JsonElement>("GetAvailableSources", "disp1"))
                 .GetProperty("message").EnumerateArray().Select(s => s.GetString()));
             Assert.Equal("src-c", Message((await client.InvokeAsync<JsonElement>("GetAvailableSourcesDict", new[] { "floating1" })).GetProperty("floating1")).GetString());

@@ -13,9 +13,8 @@ namespace ElsaRen.Program.Schedualing
 
         public Logger GetLogger(string name)
         {
-            // Bridge is a single field, so each GetLogger call replaces it and every logger
-            // returned earlier writes under the newest name.
-            Bridge = new SeriLogBridge(name);
+            // Each logger keeps its own bridge, so it writes under the name it was asked for.
+            var bridge = new SeriLogBridge(name);
 
             return (level, func, exception, parameters) =>
             {
@@ -32,19 +31,19 @@ namespace ElsaRen.Program.Schedualing
                         // Trace messages are dropped.
                         break;
                     case LogLevel.Debug:
-                        Bridge.Debug(func() + ", " + stringParams, exception);
+                        bridge.Debug(func() + ", " + stringParams, exception);
                         break;
                     case LogLevel.Info:
-                        Bridge.Information(func() + ", " + stringParams, exception);
+                        bridge.Information(func() + ", " + stringParams, exception);
                         break;
                     case LogLevel.Warn:
-                        Bridge.Warning(func() + ", " + stringParams , exception);
+                        bridge.Warning(func() + ", " + stringParams , exception);
                         break;
                     case LogLevel.Error:
-                        Bridge.Error(func() + ", " + stringParams , exception);
+                        bridge.Error(func() + ", " + stringParams , exception);
                         break;
                     case LogLevel.Fatal:
-                        Bridge.Fatal(func() + ", " + stringParams , exception);
+                        bridge.Fatal(func() + ", " + stringParams , exception);
                         break;
                     default:
                         throw new ArgumentOutOfRangeException(nameof(level), level, null);
@@ -61,7 +60,5 @@ namespace ElsaRen.Program.Schedualing
         {
             return null;
         }
-
-        private SeriLogBridge Bridge { get; set; }
     }
 }

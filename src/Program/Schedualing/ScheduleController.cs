@@ -47,9 +47,9 @@ public static class ScheduleController
                                                   }).Build();
 
 
-        ProgramHelpers.Program.Scheduler.ScheduleJob(job, trigger);
-        // The file is written only after ScheduleJob returns, so a rejected cron expression leaves
-        // no file behind.
+        ProgramHelpers.Program.Scheduler.ScheduleJob(job, trigger).GetAwaiter().GetResult();
+        // The file is written only after the job is scheduled, so a rejected cron expression or a
+        // Name already taken leaves no file behind.
         FileFunctions.WriteFile($"/user/Schedule/{obj.Id}.json", JsonConvert.SerializeObject(obj));
         return obj;
     }
@@ -74,9 +74,9 @@ public static class ScheduleController
     public static void UpdateScheduleEvnet(ScheduleObject obj)
     {
         Directory.CreateDirectory("/user/Schedule");
-        FileFunctions.WriteFile($"/user/Schedule/{obj.Id}.json", JsonConvert.SerializeObject(obj));
         // GetTrigger blocks on Result, and the trigger key again comes from Name.
-        var trigger = ProgramHelpers.Program.Scheduler.GetTrigger(new TriggerKey(obj.Name + "_Trigger", "group1")).Result;
+        var trigger = ProgramHelpers.Program.Scheduler.GetTrigger(new TriggerKey(obj.Name + "_Trigger", "group1")).Result
+                      ?? throw new InvalidOperationException($"No scheduled event is named {obj.Name}");
         var newTrigger = TriggerBuilder.Create().WithIdentity(obj.Name + "_Trigger", "group1").StartNow()
                                        .WithCronSchedule(
                                            obj.Cron, x =>
@@ -86,8 +86,9 @@ public static class ScheduleController
                                                                  "America/Los_Angeles"));
                                                      }).Build();
         // The new trigger replaces the old one under the same key, keeping the job and its "id"
-        // data.
-        ProgramHelpers.Program.Scheduler.RescheduleJob(trigger.Key, newTrigger);
+        // data; the file is written once that is done.
+        ProgramHelpers.Program.Scheduler.RescheduleJob(trigger.Key, newTrigger).GetAwaiter().GetResult();
+        FileFunctions.WriteFile($"/user/Schedule/{obj.Id}.json", JsonConvert.SerializeObject(obj));
     }
 }
 

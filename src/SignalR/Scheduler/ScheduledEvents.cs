@@ -51,7 +51,7 @@ namespace ElsaRen.SignalR.Scheduler
                 .WithCronSchedule(obj.Cron)
                 .Build();
 
-            ProgramHelpers.Program.Scheduler.ScheduleJob(job, trigger);
+            ProgramHelpers.Program.Scheduler.ScheduleJob(job, trigger).GetAwaiter().GetResult();
             FileFunctions.WriteFile(filePath, JsonConvert.SerializeObject(obj));
             return new CwsResponse() {Status = "Success", Message = new List<dynamic>()};
         }
@@ -91,15 +91,17 @@ namespace ElsaRen.SignalR.Scheduler
         {
             try
             {
-                FileFunctions.WriteFile(GetScheduleFilePath(obj.Id), JsonConvert.SerializeObject(obj));
-                var oldTrigger = ProgramHelpers.Program.Scheduler.GetTrigger(new Quartz.TriggerKey(obj.Name + "_Trigger", "group1")).Result;
+                var filePath = GetScheduleFilePath(obj.Id);
+                var oldTrigger = ProgramHelpers.Program.Scheduler.GetTrigger(new Quartz.TriggerKey(obj.Name + "_Trigger", "group1")).Result
+                                 ?? throw new InvalidOperationException($"No scheduled event is named {obj.Name}");
 
                 var newTrigger = Quartz.TriggerBuilder.Create()
                     .WithIdentity(obj.Name + "_Trigger", "group1")
                     .StartNow()
                     .WithCronSchedule(obj.Cron)
                     .Build();
-                ProgramHelpers.Program.Scheduler.RescheduleJob(oldTrigger.Key, newTrigger);
+                ProgramHelpers.Program.Scheduler.RescheduleJob(oldTrigger.Key, newTrigger).GetAwaiter().GetResult();
+                FileFunctions.WriteFile(filePath, JsonConvert.SerializeObject(obj));
                 return new CwsResponse() { Status = "Success", Message = new List<dynamic>() };
             }
             catch (Exception e)

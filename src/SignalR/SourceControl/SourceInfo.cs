@@ -20,12 +20,20 @@ namespace ElsaRen.SignalR.SourceControl
 
         public CwsResponse GetSourceInfo(string sourceid)
         {
-            var tMessage = new List<dynamic>
+            try
             {
-                new { info = ProgramHelpers.Program.Sources[sourceid] }
-            };
+                var tMessage = new List<dynamic>
+                {
+                    new { info = ProgramHelpers.Program.Sources[sourceid] }
+                };
 
-            return new CwsResponse { Status = "Success", Message = tMessage };
+                return new CwsResponse { Status = "Success", Message = tMessage };
+            }
+            catch (Exception e)
+            {
+                log.Error(e, "Error with source info GetSourceInfo " + sourceid);
+                return new CwsResponse { Status = "Error", Message = new List<dynamic> { new { Error = e.Message }, new { Stack = e.StackTrace } } };
+            }
         }
 
         public string GetSourceInfoRaw(string sourceid)
