@@ -88,7 +88,7 @@ namespace ElsaRen
 			}
 			catch (Exception e)
 			{
-				log.Fatal(e.InnerException, $"Unable to boot System");
+				log.Fatal(e, $"Unable to boot System");
 			}
 		}
 		
@@ -116,6 +116,7 @@ namespace ElsaRen
 		private IpAddressData RedundantIp { get; }
 		private IpAddressData SubIp { get; set; }
 		private int ConnectionAttempts { get; set; }
+		private int BuildAttempts { get; set; }
 		private HubConnection ConfigHub { get; set; }
 		private HubConnection IpaddressesHub { get; set; }
 		private HubConnection ProgramsHub { get; set; }
@@ -123,7 +124,9 @@ namespace ElsaRen
 
 		private void SignalRConnect(Action onComplete)
 		{
-			ConfigHub.StartAsync().ContinueWith( task =>
+			// Every hub not yet connected is started; when one fails, all are tried again.
+			Task.WhenAll( new[] { ConfigHub, IpaddressesHub, ProgramsHub, SourceHub }
+				.Where( hub => hub.State == HubConnectionState.Disconnected ).Select( hub => hub.StartAsync() ) ).ContinueWith( task =>
 			{
 				if( task.IsFaulted )
 				{
@@ -141,9 +144,9 @@ namespace ElsaRen
 						}
 						else
 						{
-							log.Error(
+							log.Fatal( new ApplicationException( "Unable to Connect to Main System" ),
 								"Redundant Connection Failed, Please Bring Main or Redundant Back online and restart this program" );
-							throw new ApplicationException( "Unable to Connect to Main System" );
+							return;
 						}
 					}
 
@@ -154,9 +157,6 @@ namespace ElsaRen
 					ResortsFrameworkMetrics.MainConnectionStatus.Set(connectionTarget == MainSystemConnectionTarget.Main ? 1:2);
 					ConnectionAttempts = 0;
 					log.Information( $"Connected To {connectionTarget} System" );
-					IpaddressesHub.StartAsync().Wait();
-					ProgramsHub.StartAsync().Wait();
-					SourceHub.StartAsync().Wait();
 					onComplete.Invoke();
 				}
 			} );
@@ -226,8 +226,10 @@ namespace ElsaRen
 				ProgramsHub.DisposeAsync();
 				SourceHub.DisposeAsync();
 			}
-			catch (TargetInvocationException )
+			catch (TargetInvocationException e) when (++BuildAttempts <= 5)
 			{
+				log.Error( e, "Unable to build Program, will retry in 5 seconds" );
+				Thread.Sleep( 5000 );
 				BuildProgram();
 			}
 			catch (Exception e)
@@ -278,8 +280,9 @@ namespace ElsaRen
 
 		private void ProgramOnUpdateMainSources(object sender, EventArgs e)
 		{
+			var system = connectionTarget == MainSystemConnectionTarget.Main ? MainIp : RedundantIp;
 			SourceHub.DisposeAsync();
-			SourceHub = new HubConnectionBuilder().WithUrl($"http://{RedundantIp.IpAddress}:{RedundantIp.Webport}/sources")
+			SourceHub = new HubConnectionBuilder().WithUrl($"http://{system.IpAddress}:{system.Webport}/sources")
 				.Build();
 			SourceHub.Closed += async error =>
 			{

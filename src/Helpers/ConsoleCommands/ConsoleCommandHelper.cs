@@ -19,8 +19,15 @@ namespace ElsaRen.Helpers.ConsoleCommands
             Log = CrestronSink.GenerateLogger.NewLogger("ConsoleCommandHelper", ProgramHelpers.SeqUrl, ProgramHelpers.ProcessorId);
             Commands = new List<ConsoleCommandData>();
             // Registered once from the static constructor, so "--" exists before any other command
-            // is added.
-            CrestronConsole.AddNewConsoleCommand(HelpAll, "--", "Print all programmer commands", ConsoleAccessLevelEnum.AccessAdministrator);
+            // is added; where registration throws, AddConsoleCommand answers false as it does there.
+            try
+            {
+                CrestronConsole.AddNewConsoleCommand(HelpAll, "--", "Print all programmer commands", ConsoleAccessLevelEnum.AccessAdministrator);
+            }
+            catch (Exception ex)
+            {
+                Log.Information(ex, "Unable to Add Console Command --, is this a Simpl#Pro system?");
+            }
         }
 
         private static List<ConsoleCommandData> Commands { get; }
