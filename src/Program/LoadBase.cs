@@ -43,12 +43,13 @@ public class LoadBase: IDisposable
     private Logger log { get; set; }
 
     /// <summary>
-    /// Throws if LoadIds was never assigned. Event handlers stay attached to the Intersystem
-    /// object.
+    /// Detaches the event handlers from the Intersystem object before letting it go.
     /// </summary>
     public void Dispose()
     {
-        this.LoadIds.Clear();
+        this.LoadIntersystem.ReceivedAnalog -= Its_ReceivedAnalog;
+        this.LoadIntersystem.ReceivedDigital -= Its_ReceivedDigital;
+        this.LoadIds?.Clear();
         this.LoadIds = null;
         this.LoadIntersystem = null;
         this.LoadLevels = 0;

@@ -42,6 +42,7 @@ namespace ElsaRen.Tests
             var offEvent = Next(shades, "LoadOff", 1);
             load.SendJoin(2, true);
             Assert.Equal("shade-load1", (await offEvent)[0].GetString());
+            area.SendJoin(13, true);
             var preset = Next(shades, "LightPresetChanged", 3);
             area.SendJoin(4, true);
             Assert.Equal(4, (await preset)[1].GetInt32());

@@ -99,7 +99,7 @@ namespace ElsaRen.Program.AudioComponents
         public void SetVolumeDb(int level, int ramp)
         {
             CheckZoneOn();
-            SendSerialData("MVOL");
+            SendSerialData("MV" + level.ToString("00"));
         }
 
         public void MuteToggle()
@@ -109,8 +109,7 @@ namespace ElsaRen.Program.AudioComponents
 
         public void Mute(bool state)
         {
-            // The parameter is inverted here: true sends ZMOFF (zone power off) rather than mute.
-            SendSerialData(state ? "ZMOFF" : "ZMON");
+            SendSerialData(state ? "MUON" : "MUOFF");
         }
 
         public bool GetMute()
@@ -149,18 +148,19 @@ namespace ElsaRen.Program.AudioComponents
             ComPort.Send(data + '\r');
         }
         /// <summary>
-        /// Gathers partial serial data and handles only the first carriage-return-terminated reply
-        /// per event; later complete replies stay buffered until more data comes in.
+        /// Gathers partial serial data and handles every carriage-return-terminated reply in it; a
+        /// partial reply stays buffered until more data comes in.
         /// </summary>
         private void ComPortOnSerialDataReceived(ComPort receivingcomport, ComPortSerialDataEventArgs args)
         {
             RxBuffer += args.SerialData;
             
-            if (!RxBuffer.Contains("\r")) return;
-            
-            var rxData = RxBuffer.Substring(0, RxBuffer.IndexOf("\r", StringComparison.Ordinal));
-            RxBuffer = RxBuffer.Remove(0, rxData.Length + 1); //clear buffer for this command
-            ProcessPoll(rxData);
+            while (RxBuffer.Contains("\r"))
+            {
+                var rxData = RxBuffer.Substring(0, RxBuffer.IndexOf("\r", StringComparison.Ordinal));
+                RxBuffer = RxBuffer.Remove(0, rxData.Length + 1); //clear buffer for this command
+                ProcessPoll(rxData);
+            }
         }
 
         private void ProcessPoll(string data)
@@ -170,10 +170,9 @@ namespace ElsaRen.Program.AudioComponents
                 switch (line.ToUpper())
                 {
                     
-                    // Exact match only, so a line with a number after MVMAX never reaches this
-                    // case.
-                    case ("MVMAX"):
-                            MainVolumeMax = Convert.ToInt32(line.Replace("MVMAX", string.Empty)) * 10;
+                    // The reply carries a number after MVMAX.
+                    case var max when max.StartsWith("MVMAX"):
+                            MainVolumeMax = Convert.ToInt32(line.Replace("MVMAX", string.Empty));
                             // Two-digit replies are scaled to tenths of a dB: 80 becomes 800. A
                             // three-digit half-step value such as 805 is already in tenths.
                             if(MainVolumeMax < 100) MainVolumeMax *= 10;
@@ -197,15 +196,15 @@ namespace ElsaRen.Program.AudioComponents
                             PowerChanged.Invoke(this, new GenericEventArgs(0, 0, string.Empty, 0, 0));
                         break;
                 }
-                // Any line containing MV, MVMAX included, is parsed as a number; AnalogScaler
-                // stays null until an MVMAX case runs.
-                if (line.Contains("MV"))
+                // Any line containing MV but not MVMAX is parsed as a number; the percent level
+                // follows once an MVMAX reply has set AnalogScaler.
+                if (line.Contains("MV") && !line.Contains("MVMAX"))
                 {
                     var volumeLevel = Convert.ToInt32(line.Replace("MV", string.Empty));
                     MainVolumeDb = volumeLevel;
-                    // Maps the receiver level, in tenths, from the range -800 to max onto 0–100
-                    // percent.
-                    MainVolumeLevel = AnalogScaler.GetScale(volumeLevel * 10);
+                    // Maps the receiver level, in tenths as for MVMAX, from the range -800 to max
+                    // onto 0–100 percent.
+                    MainVolumeLevel = AnalogScaler?.GetScale(volumeLevel < 100 ? volumeLevel * 10 : volumeLevel) ?? MainVolumeLevel;
                     GainChanged.Invoke(this, new GenericEventArgs(0, 0, string.Empty, 0, 0));
                 }
                 else if (line.Contains("SI") && MarantzInputs.Inputs.Contains(line))

@@ -36,12 +36,11 @@ public class RelayHardware
         relayCard3.Register();
         cagenumber3.Register();
 
-        // Only card 1 is wrapped in controllers, and every one of them is added under the same
-        // empty key.
+        // Only card 1 is wrapped in controllers, each added under its relay's number.
         foreach (Relay mr in relayCard1.RelayPorts.Values)
         {
-            RelayController relayTest = new RelayController(string.Empty, mr);
-            ProgramHelpers.Program.Relays.Add(string.Empty, relayTest);
+            RelayController relayTest = new RelayController(mr.ID.ToString(), mr);
+            ProgramHelpers.Program.Relays.Add(mr.ID.ToString(), relayTest);
         }
     }
 }

@@ -192,6 +192,7 @@ public class Shade
                 switch ((ShadesAreaPositions)obj.JoinNumber)
                 {
                     case ShadesAreaPositions.SetLevel:
+                    case ShadesAreaPositions.Stop:
                         break;
                     case ShadesAreaPositions.Open:
                         this.AreaStatus = true;

@@ -120,8 +120,9 @@ namespace ElsaRen.Program.VideoComponents
             catch (Exception)
             {
                 // After a failed send, the command is queued and re-sent on the next serial client
-                // event; only the most recent failed command is kept, and repeated failures attach
-                // the handler again each time.
+                // event; only the most recent failed command is kept, and the handler is attached
+                // once however often sends fail.
+                Decoder.SerialClientEvents -= DecoderOnSerialClientEvents;
                 Decoder.SerialClientEvents += DecoderOnSerialClientEvents;
                 SerialExceptionCommand = serialData;
                 
