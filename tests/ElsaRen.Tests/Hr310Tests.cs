@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.NetworkInformation;
 using System.Threading;
 using System.Threading.Tasks;
 using Crestron.SimplSharpPro.Remotes;
@@ -28,8 +29,11 @@ namespace ElsaRen.Tests
             using var mainSystem = new MainSystemServer($"http://127.0.0.1:{mainPort}", data);
 
             var config = Config.Program();
-            config["Hr310"] = JArray.Parse("[ { Id: 'remote1', GatewayId: 'gw1', RfId: '05', ZoneId: 'zone1', BUttonConfig: {} } ]");
+            // The second remote names a gateway that does not exist: it is passed over.
+            config["Hr310"] = JArray.Parse("[ { Id: 'remote1', GatewayId: 'gw1', RfId: '05', ZoneId: 'zone1', BUttonConfig: {} }, { Id: 'remote2', GatewayId: 'gw9', RfId: '06', ZoneId: 'zone1' } ]");
             ((JArray)config["Sources"]).Add(JObject.Parse("{ Id: 'src-c', IpAddress: '127.0.0.1', Port: '33' }"));
+            ((JArray)config["Sources"]).Add(JObject.Parse("{ Id: 'src-d', IpAddress: '127.0.0.4', Port: '34' }"));
+            ((JArray)config["Zones"][0]["Video"][1]["AvailableSourceId"]).Add(JObject.Parse("{ Id: 'src-d', Input: 1 }"));
             foreach (var display in config["Zones"][0]["Video"])
             {
                 ((JArray)display["AvailableSourceId"]).Add(JObject.Parse("{ Id: 'src-c', Input: 3 }"));
@@ -56,6 +60,10 @@ namespace ElsaRen.Tests
             Assert.Equal("src-b", Route());
             remote.Press(remote.Custom3);
             Assert.Equal("src-c", Route());
+            remote.Press(remote.ChannelUp);
+            Assert.Equal("src-a", Route());
+            remote.Press(remote.ChannelDown);
+            Assert.Equal("src-c", Route());
             remote.Press(remote.Custom1);
             remote.Press(remote.ChannelUp);
             Assert.Equal("src-b", Route());
@@ -81,8 +89,20 @@ namespace ElsaRen.Tests
                 remote.Press(remote.Custom1);
                 return Route() == "src-c";
             });
+
+            // A channel that only the second display offers still reaches it.
+            mainSystem.UpdateRing("ring1", new List<string> { "src-d" });
+            WaitFor(() =>
+            {
+                remote.Press(remote.Custom1);
+                return program.Displays["disp2"].GetRoute() == "src-d";
+            });
+
+            // Disposed, the remote leaves the main system.
             await probe.DisposeAsync();
             program.Dispose();
+            WaitFor(() => IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
+                .All(c => c.RemoteEndPoint.Port != mainPort || c.State != TcpState.Established));
         }
     }
 }

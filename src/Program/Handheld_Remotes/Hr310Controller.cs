@@ -43,8 +43,8 @@ public class HandHeldSignalRBase
     internal List<string> Channels { get; set; }
     private IpAddressData MainIp { get; }
     private string RingId { get; set; }
-    private HubConnection Hub { get; set; }
-    private HubConnection SourcesHub { get; set; }
+    protected HubConnection Hub { get; set; }
+    protected HubConnection SourcesHub { get; set; }
     private SourceMainConfig SourceInfo { get; set; }
 
     public void Connect()
@@ -115,9 +115,8 @@ public class Hr310Controller : HandHeldSignalRBase
         base(mainIp)
     {
         log = GenerateLogger.NewLogger("Hr-310", SeqUrl, ProcessorId);
-        var gateway = ProgramHelpers.Program.Gateways[gatewayid];
-        // On a missing gateway, the constructor returns before registering, so Remote stays null
-        // and Dispose would throw.
+        var gateway = ProgramHelpers.Program.Gateways.GetValueOrDefault(gatewayid);
+        // On a missing gateway, the constructor returns before registering, so Remote stays null.
         if (gateway == null)
         {
             log.Error("Unable to register Hr310 remote " + gatewayid + " not found");
@@ -165,7 +164,12 @@ public class Hr310Controller : HandHeldSignalRBase
     private Hr310 Remote { get; set; }
     private Hr310ButtonConfig CustomButtonConfigs { get; set; }
 
-    public void Dispose() { Remote.UnRegister(); }
+    public void Dispose()
+    {
+        Remote?.UnRegister();
+        // Disposed, the hubs stay closed: their Closed handlers can no longer start them again.
+        Task.WaitAll(Hub.DisposeAsync().AsTask(), SourcesHub.DisposeAsync().AsTask());
+    }
 
     private void RemoteOnButtonStateChange(GenericBase device, ButtonEventArgs args)
     {
@@ -184,8 +188,8 @@ public class Hr310Controller : HandHeldSignalRBase
         // Custom button n routes to Channels[n - 1], so button 8 needs at least eight channels.
         var prevId = Channels[index - 1];
         CurrentSourceId = prevId;
-        // All stops at the first display whose SetRoute returns false.
-        AudioZone.VideoDisplays.All(components => components.SetRoute(prevId));
+        // Every display is routed, whether or not one before it offers the source.
+        AudioZone.VideoDisplays.ForEach(components => components.SetRoute(prevId));
     }
 
     private void RemoteOnOnlineStatusChange(GenericBase currentdevice, OnlineOfflineEventArgs args) { }
@@ -193,19 +197,19 @@ public class Hr310Controller : HandHeldSignalRBase
     private void ChannelUp()
     {
         // IndexOf gives -1 when the current source is missing, so this routes to the first
-        // channel; at the last channel the index runs past the end.
-        var nxtId = Channels[Channels.IndexOf(CurrentSourceId) + 1];
+        // channel; from the last channel the ring wraps to the first.
+        var nxtId = Channels[(Channels.IndexOf(CurrentSourceId) + 1) % Channels.Count];
         CurrentSourceId = nxtId;
-        AudioZone.VideoDisplays.All(components => components.SetRoute(nxtId));
+        AudioZone.VideoDisplays.ForEach(components => components.SetRoute(nxtId));
     }
 
     private void ChannelDown()
     {
-        // At the first channel, or when the source is missing, the index drops below zero and
-        // throws.
-        var prevId = Channels[Channels.IndexOf(CurrentSourceId) - 1];
+        // From the first channel, or when the source is missing, the ring wraps to the last.
+        var index = Channels.IndexOf(CurrentSourceId);
+        var prevId = Channels[(index > 0 ? index : Channels.Count) - 1];
         CurrentSourceId = prevId;
-        AudioZone.VideoDisplays.All(components => components.SetRoute(prevId));
+        AudioZone.VideoDisplays.ForEach(components => components.SetRoute(prevId));
     }
 
     /// <summary>
@@ -218,6 +222,6 @@ public class Hr310Controller : HandHeldSignalRBase
     private void PowerOff()
     {
         AudioZone.SetARoute(0, false);
-        AudioZone.VideoDisplays.All(x => x.DisplayOff());
+        AudioZone.VideoDisplays.ForEach(x => x.DisplayOff());
     }
 }

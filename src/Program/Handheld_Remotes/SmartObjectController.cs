@@ -218,15 +218,15 @@ namespace ElsaRen.Program.Handheld_Remotes
         /// </summary>
         protected void AddHoldAction(IConvertible join, Action method)
         {
-            if (Panel.BooleanOutput[(uint) (ushort) join].UserObject == null)
+            if (Panel.BooleanOutput[(uint) Convert.ToUInt16(join)].UserObject == null)
             {
-                Panel.BooleanOutput[(uint) (ushort) join].UserObject = new PressesObject {Hold = method};
+                Panel.BooleanOutput[(uint) Convert.ToUInt16(join)].UserObject = new PressesObject {Hold = method};
             }
             else
             {
-                var o = (PressesObject) Panel.BooleanOutput[(uint) (ushort) join].UserObject;
+                var o = (PressesObject) Panel.BooleanOutput[(uint) Convert.ToUInt16(join)].UserObject;
                 o.Hold = method;
-                Panel.BooleanOutput[(uint) (ushort) join].UserObject = o;
+                Panel.BooleanOutput[(uint) Convert.ToUInt16(join)].UserObject = o;
             }
         }
 
@@ -369,12 +369,12 @@ namespace ElsaRen.Program.Handheld_Remotes
         }
 
         /// <summary>
-        /// Walks every boolean input count of the smart object as if each were an item. Item names
+        /// Walks the items of the smart object up to the first that has no Selected signal. Item names
         /// run from 1 because the panel numbers items from 1.
         /// </summary>
         protected void FeedbackHandlerSoSelectedUnsetAll(uint sid)
         {
-            for (var i = 1; i <= Panel.SmartObjects[sid].BooleanInput.NumberOfSigs; i++)
+            for (var i = 1; Panel.SmartObjects[sid].BooleanInput[$"Item {i} Selected"] != null; i++)
             {
                 Panel.SmartObjects[sid].BooleanInput[$"Item {i} Selected"].BoolValue = false;
             }
@@ -386,12 +386,12 @@ namespace ElsaRen.Program.Handheld_Remotes
         }
 
         /// <summary>
-        /// Timer callback for a held button. It runs HoldAction with no null check, so it relies on
-        /// release having disposed the timer first.
+        /// Timer callback for a held button. A release that cleared HoldAction meanwhile leaves
+        /// nothing to run.
         /// </summary>
         protected void HoldPress(object o)
         {
-            HoldAction();
+            HoldAction?.Invoke();
         }
 
         protected void PanelSigChange(BasicTriList currentDevice, SigEventArgs args)
@@ -420,8 +420,9 @@ namespace ElsaRen.Program.Handheld_Remotes
                     else
                     {
                         // The hold fires only if the release arrives after 500 ms. A second press
-                        // before release replaces HoldTimer and HoldAction without disposing the
-                        // earlier timer.
+                        // before release disposes the earlier timer before replacing HoldTimer and
+                        // HoldAction.
+                        HoldTimer?.Dispose();
                         HoldTimer = new CTimer(HoldPress, 500); //wait 500ms
                         HoldAction = popProcess.Hold;
                     }
@@ -476,6 +477,7 @@ namespace ElsaRen.Program.Handheld_Remotes
                     }
                     else
                     {
+                        HoldTimer?.Dispose();
                         HoldTimer = new CTimer(HoldPress, 500); //wait 500ms
 
                         HoldAction = popProcess.Hold;

@@ -17,12 +17,12 @@ namespace ElsaRen.Program.Handheld_Remotes
 
         private static Serilog.Core.Logger Log { get; set; }
         /// <summary>
-        /// The base constructor receives Log before this constructor assigns it, so on the first
-        /// instance it gets null.
+        /// Log is assigned in the call to the base constructor, so the base gets it on every
+        /// instance.
         /// </summary>
-        public Tsr310Controller(IpAddressData mainip, string ipid) : base(Log, mainip)
+        public Tsr310Controller(IpAddressData mainip, string ipid)
+            : base(Log = CrestronSink.GenerateLogger.NewLogger("310Controller", ProgramHelpers.SeqUrl, ProgramHelpers.ProcessorId), mainip)
         {
-            Log = CrestronSink.GenerateLogger.NewLogger("310Controller", ProgramHelpers.SeqUrl, ProgramHelpers.ProcessorId);
             // The IP ID string is parsed as hexadecimal, so "0A" gives 10.
             Remote = new Tsr310(Convert.ToUInt32(ipid, 16), ProgramHelpers.Program.Cs);
             Panel = Remote;
