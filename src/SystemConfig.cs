@@ -28,7 +28,7 @@ namespace ElsaRen
 
 				SystemEvents = sysEvents;
 				SystemInformation = sysInfo;
-				LogCreater = loggerInterface;
+				LogCreator = loggerInterface;
 				SystemEvents.SystemStoping += SystemEventsOnSystemStoping;
 
 				ApplicationSlot = (uint) SystemInformation.ApplicationNumber;
@@ -107,7 +107,7 @@ namespace ElsaRen
 		private uint ApplicationSlot { get; }
 		private ISystemInformation SystemInformation { get; set; }
 		private ISystemEvents SystemEvents { get; set; }
-		private ILogger LogCreater { get; set; }
+		private ILogger LogCreator { get; set; }
 		private CancellationTokenSource CancelToken { get; set; }
 		private ProgramJson ProgramFile { get; set; }
 		private SourceMainConfig SourceFile { get; set; }
@@ -214,7 +214,7 @@ namespace ElsaRen
 
 				GetProgram();
 
-				ProgramHelpers.CreateSystemProgram( SystemInformation, SystemEvents, LogCreater, SubIp, SourceFile, ProgramFile, MainIp );
+				ProgramHelpers.CreateSystemProgram( SystemInformation, SystemEvents, LogCreator, SubIp, SourceFile, ProgramFile, MainIp );
 
 				if (ProgramHelpers.Program != null)
 				{

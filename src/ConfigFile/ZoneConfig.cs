@@ -13,12 +13,8 @@ namespace ElsaRen.ConfigFile
         [JsonProperty("AudioControls")]
         public List<AudioControl> AudioControls { get; set; }
 
-        /// <summary>
-        /// The property name is misspelled but the JSON key is fixed by the attribute, so renaming
-        /// the property does not change the file format.
-        /// </summary>
         [JsonProperty("AvailableAudioSources")]
-        public List<AudioZoneSourceConfig> AvailabileAudioSources { get; set; }
+        public List<AudioZoneSourceConfig> AvailableAudioSources { get; set; }
 
         [JsonProperty("Id")]
         public string Id { get; set; }

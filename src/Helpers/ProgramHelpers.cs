@@ -19,9 +19,9 @@ namespace ElsaRen.Helpers
         public static string ProcessorId => Program?.ProcessorId;
 
         public static void CreateSystemProgram(ISystemInformation systemInformation, ISystemEvents systemEvents,
-            ILogger logCreater, IpAddressData subIp, SourceMainConfig sources, ProgramJson program, IpAddressData mainIp)
+            ILogger logCreator, IpAddressData subIp, SourceMainConfig sources, ProgramJson program, IpAddressData mainIp)
         {
-            Program = new SystemProgram(logCreater, subIp, sources, program.Program);
+            Program = new SystemProgram(logCreator, subIp, sources, program.Program);
             Program.Start(mainIp);
         }
 

@@ -8,7 +8,7 @@ using ElsaRen.Program.AudioComponents;
 using ElsaRen.Program.Enums;
 using ElsaRen.Program.Handheld_Remotes;
 using ElsaRen.Program.Lights;
-using ElsaRen.Program.Schedualing;
+using ElsaRen.Program.Scheduling;
 using ElsaRen.SignalR;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Hosting;
@@ -44,10 +44,10 @@ namespace ElsaRen.Program
         private List<Hr310Controller> remotes = new();
         private IHost host;
 
-        public SystemProgram(RenravioInterfaces.ILogger logCreater, IpAddressData subIp, SourceMainConfig sources,
+        public SystemProgram(RenravioInterfaces.ILogger logCreator, IpAddressData subIp, SourceMainConfig sources,
             ConfigFile.Program config)
         {
-            LogCreater = logCreater;
+            LogCreator = logCreator;
             this.subIp = subIp;
             this.config = config;
 
@@ -109,7 +109,7 @@ namespace ElsaRen.Program
         public CrestronControlSystem Cs { get; } = new();
 
         [JsonIgnore]
-        public RenravioInterfaces.ILogger LogCreater { get; }
+        public RenravioInterfaces.ILogger LogCreator { get; }
 
         [JsonIgnore]
         public IScheduler Scheduler { get; private set; }
@@ -167,11 +167,11 @@ namespace ElsaRen.Program
             {
                 try
                 {
-                    ScheduleController.AddSheduleEvent(saved);
+                    ScheduleController.AddScheduleEvent(saved);
                 }
                 catch (Exception e)
                 {
-                    LogCreater.GenerateLogger("SystemProgram").Error(e, "Unable to schedule saved event {Id}", saved.Id);
+                    LogCreator.GenerateLogger("SystemProgram").Error(e, "Unable to schedule saved event {Id}", saved.Id);
                 }
             }
 
@@ -219,7 +219,7 @@ namespace ElsaRen.Program
 
         private VideoComponents.VideoComponents AddDisplay(VideoControl display)
         {
-            var component = new VideoComponents.VideoComponents(display, All(config.Sources), Cs, LogCreater);
+            var component = new VideoComponents.VideoComponents(display, All(config.Sources), Cs, LogCreator);
             Displays.Add(display.Id, component);
             return component;
         }

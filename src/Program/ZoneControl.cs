@@ -20,7 +20,7 @@ namespace ElsaRen.Program
             Id = config.Id;
             Name = config.Name;
             VideoDisplays = displays;
-            AvailableSources = config.AvailabileAudioSources ?? new List<AudioZoneSourceConfig>();
+            AvailableSources = config.AvailableAudioSources ?? new List<AudioZoneSourceConfig>();
 
             foreach (var control in config.AudioControls ?? new List<AudioControl>())
             {

@@ -7,7 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using ElsaRen.ConfigFile;
 using ElsaRen.Program.AudioComponents;
-using ElsaRen.Program.Schedualing;
+using ElsaRen.Program.Scheduling;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.AspNetCore.SignalR.Client;
 using Newtonsoft.Json;

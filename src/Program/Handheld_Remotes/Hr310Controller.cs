@@ -186,10 +186,10 @@ public class Hr310Controller : HandHeldSignalRBase
     private void CustomButton(int index)
     {
         // Custom button n routes to Channels[n - 1], so button 8 needs at least eight channels.
-        var prevId = Channels[index - 1];
-        CurrentSourceId = prevId;
+        var channelId = Channels[index - 1];
+        CurrentSourceId = channelId;
         // Every display is routed, whether or not one before it offers the source.
-        AudioZone.VideoDisplays.ForEach(components => components.SetRoute(prevId));
+        AudioZone.VideoDisplays.ForEach(components => components.SetRoute(channelId));
     }
 
     private void RemoteOnOnlineStatusChange(GenericBase currentdevice, OnlineOfflineEventArgs args) { }

@@ -39,8 +39,8 @@ public class RelayHardware
         // Only card 1 is wrapped in controllers, each added under its relay's number.
         foreach (Relay mr in relayCard1.RelayPorts.Values)
         {
-            RelayController relayTest = new RelayController(mr.ID.ToString(), mr);
-            ProgramHelpers.Program.Relays.Add(mr.ID.ToString(), relayTest);
+            RelayController relayController = new RelayController(mr.ID.ToString(), mr);
+            ProgramHelpers.Program.Relays.Add(mr.ID.ToString(), relayController);
         }
     }
 }

@@ -19,14 +19,14 @@ namespace ElsaRen.Program.VideoComponents
         private readonly Logger log;
 
         public VideoComponents(VideoControl config, List<SourceJson> sources, CrestronControlSystem cs,
-            RenravioInterfaces.ILogger logCreater)
+            RenravioInterfaces.ILogger logCreator)
         {
             Id = config.Id;
             Name = config.Name;
             AvailableSources = config.AvailableSources ?? new List<ZoneSourceConfig>();
             control = config.DisplayControl ?? new DisplayControl();
             this.sources = sources;
-            log = logCreater.GenerateLogger("Display " + Id);
+            log = logCreator.GenerateLogger("Display " + Id);
 
             endpoint = string.IsNullOrEmpty(control.IpId)
                 ? new VisionaryVideoZone(config.EndPointIp, config.Username, config.Password, Id)

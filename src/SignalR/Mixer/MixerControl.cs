@@ -19,7 +19,7 @@ namespace ElsaRen.SignalR.Mixer
         private static readonly Gauge GetStatus = Metrics
             .CreateGauge("sub_signalr_mixergetstatus_guage", "Number of times mixer status has been retreived");
 
-        private readonly Logger log = ProgramHelpers.Program.LogCreater.GenerateLogger("API-MixerControl");
+        private readonly Logger log = ProgramHelpers.Program.LogCreator.GenerateLogger("API-MixerControl");
 
         /// <summary>
         /// Get the status of a mixer

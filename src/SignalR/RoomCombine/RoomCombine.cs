@@ -10,26 +10,26 @@ namespace ElsaRen.SignalR.RoomCombine
 {
     public class RoomCombine : HubWithMetrics
     {
-        private readonly Logger log = ProgramHelpers.Program.LogCreater.GenerateLogger("API-RoomCombineControl");
+        private readonly Logger log = ProgramHelpers.Program.LogCreator.GenerateLogger("API-RoomCombineControl");
 
         public CwsResponse SyncStatus(string combineid)
         {
             try
             {
                 var cbn = ProgramHelpers.Program.GetRoomCombine(combineid);
-                var o = new Dictionary<int, bool>();
-                var o2 = new Dictionary<int, string>();
+                var wallStatus = new Dictionary<int, bool>();
+                var wallConfigStatus = new Dictionary<int, string>();
 
                 for (int i = 1; i <= cbn.MaxWalls; i++)
                 {
-                    o.Add(i, cbn.GetWallStatus(i));
-                    o2.Add(i, cbn.GetWallConfigStatus(i));
+                    wallStatus.Add(i, cbn.GetWallStatus(i));
+                    wallConfigStatus.Add(i, cbn.GetWallConfigStatus(i));
                 }         
 
                     return new CwsResponse()
                     {
                         Status = "Success",
-                        Message = new List<object>() { new { WallStatus = o }, new { WallConfigStatus = o2 } }
+                        Message = new List<object>() { new { WallStatus = wallStatus }, new { WallConfigStatus = wallConfigStatus } }
                     };
             }
             catch (Exception ex)
@@ -84,12 +84,12 @@ namespace ElsaRen.SignalR.RoomCombine
             try
             {
                 var cbn = ProgramHelpers.Program.GetRoomCombine(combineid);
-                var o = cbn.GetWallConfigStatus(wall);
+                var wallConfigStatus = cbn.GetWallConfigStatus(wall);
 
                 return new CwsResponse()
                 {
                     Status = "Success",
-                    Message = new List<object>() { new { WallConfigStatus = o } }
+                    Message = new List<object>() { new { WallConfigStatus = wallConfigStatus } }
                 };
             }
             catch (Exception ex)
@@ -111,12 +111,12 @@ namespace ElsaRen.SignalR.RoomCombine
             try
             {
                 var cbn = ProgramHelpers.Program.GetRoomCombine(combineid);
-                var o = cbn.GetWallStatus(wall);
+                var wallStatus = cbn.GetWallStatus(wall);
                 
                 return new CwsResponse()
                 {
                     Status = "Success",
-                    Message = new List<object>() { new { WallStatus = o } }
+                    Message = new List<object>() { new { WallStatus = wallStatus } }
                 };
             }
             catch (Exception ex)

@@ -12,7 +12,7 @@ namespace ElsaRen.SignalR.Scheduler
 {
     public class ScheduledEvents : HubWithMetrics
     {
-        private readonly Logger log = ProgramHelpers.Program.LogCreater.GenerateLogger("API-SCHEDULER");
+        private readonly Logger log = ProgramHelpers.Program.LogCreator.GenerateLogger("API-SCHEDULER");
 
         protected override string GetMetricLabel()
         {
@@ -40,7 +40,7 @@ namespace ElsaRen.SignalR.Scheduler
 
             var filePath = GetScheduleFilePath(obj.Id);
 
-            var job = Quartz.JobBuilder.Create<Program.Schedualing.ScheduleJob>()
+            var job = Quartz.JobBuilder.Create<Program.Scheduling.ScheduleJob>()
                 .WithIdentity(obj.Name ?? string.Empty, "group1")
                 .UsingJobData("id", obj.Id)
                 .Build();

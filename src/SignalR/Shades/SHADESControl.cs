@@ -9,7 +9,7 @@ namespace ElsaRen.SignalR.Shades
 {
     public class ShadesControl : HubWithMetrics
     {
-        private readonly Logger log = ProgramHelpers.Program.LogCreater.GenerateLogger("API-SHADESCONTROL");
+        private readonly Logger log = ProgramHelpers.Program.LogCreator.GenerateLogger("API-SHADESCONTROL");
 
         protected override string GetMetricLabel()
         {

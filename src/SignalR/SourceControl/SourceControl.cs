@@ -11,7 +11,7 @@ namespace ElsaRen.SignalR.SourceControl
 {
     public class SourceControl : HubWithMetrics
     {
-        private readonly Logger log = ProgramHelpers.Program.LogCreater.GenerateLogger("API-SourceControl");
+        private readonly Logger log = ProgramHelpers.Program.LogCreator.GenerateLogger("API-SourceControl");
 
         public CwsResponse SourceSync(string sourceid)
         {

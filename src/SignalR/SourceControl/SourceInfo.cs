@@ -11,7 +11,7 @@ namespace ElsaRen.SignalR.SourceControl
 {
     public class SourceInfo : HubWithMetrics
     {
-        private readonly Logger log = ProgramHelpers.Program.LogCreater.GenerateLogger("API-SourceControl");
+        private readonly Logger log = ProgramHelpers.Program.LogCreator.GenerateLogger("API-SourceControl");
 
         protected override string GetMetricLabel()
         {

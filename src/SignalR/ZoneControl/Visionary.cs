@@ -26,15 +26,15 @@ public class Visionary : HubWithMetrics
             return;
         }
 
-        ElsaRen.Program.VideoComponents.VideoComponents temp = ProgramHelpers.Program.Displays[info.DisplayId];
+        var display = ProgramHelpers.Program.Displays[info.DisplayId];
         // A failed poll or an empty response counts as a communication error, and the display
         // status is left as it was.
         if (!info.Success || string.IsNullOrEmpty(info.Response))
         {
-            temp.TriggerCommunicationError();
+            display.TriggerCommunicationError();
             return;
         }
 
-        temp.UpdateStatus(info.Response);
+        display.UpdateStatus(info.Response);
     }
 }

@@ -23,7 +23,7 @@ namespace ElsaRen.SignalR.ZoneControl
 		{
 			return "zone_audio";
 		}
-		private readonly Serilog.Core.Logger log = Program.LogCreater.GenerateLogger("API-ZoneAudio");
+		private readonly Serilog.Core.Logger log = Program.LogCreator.GenerateLogger("API-ZoneAudio");
 
 		public async Task<CwsResponse> SetVolumePercent(string zoneId, int level, int ramp)
 		{

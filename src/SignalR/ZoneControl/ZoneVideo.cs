@@ -20,7 +20,7 @@ namespace ElsaRen.SignalR.ZoneControl
         /// All hub methods log under this one logger name, so every entry from this hub is grouped
         /// under "API-ZoneVideo".
         /// </summary>
-        private readonly Logger log = ProgramHelpers.Program.LogCreater.GenerateLogger("API-ZoneVideo");
+        private readonly Logger log = ProgramHelpers.Program.LogCreator.GenerateLogger("API-ZoneVideo");
 
         public Dictionary<string, CwsResponse> SetRouteDict(IEnumerable<string> displays, string sourceid)
         {
@@ -396,7 +396,7 @@ namespace ElsaRen.SignalR.ZoneControl
 
         public CwsResponse GetAvailableSources(string displayid)
         {
-            return GetAvailGetAvailableSourcesLogic(displayid);
+            return GetAvailableSourcesLogic(displayid);
         }
 
         public Dictionary<string, CwsResponse> GetAvailableSourcesDict(IEnumerable<string> zones)
@@ -410,7 +410,7 @@ namespace ElsaRen.SignalR.ZoneControl
                 // rethrown to the hub caller.
                 foreach (var zone in zones)
                 {
-                    toReturn.Add(zone, GetAvailGetAvailableSourcesLogic(zone));
+                    toReturn.Add(zone, GetAvailableSourcesLogic(zone));
                 }
                 return toReturn;
             }
@@ -456,7 +456,7 @@ namespace ElsaRen.SignalR.ZoneControl
             }
         }
 
-        private CwsResponse GetAvailGetAvailableSourcesLogic(string displayid)
+        private CwsResponse GetAvailableSourcesLogic(string displayid)
         {
             try
             {

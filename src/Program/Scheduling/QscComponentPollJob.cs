@@ -3,10 +3,10 @@ using System.Threading.Tasks;
 using Quartz;
 using ElsaRen.Helpers;
 
-namespace ElsaRen.Program.Schedualing
+namespace ElsaRen.Program.Scheduling
 {
     /// <summary>
-    /// Job called by Quartz on set schedual 
+    /// Job called by Quartz on a set schedule
     /// Polls for status of devices 
     /// </summary>
     public class QscComponentPollJob : IJob

@@ -11,7 +11,7 @@ using ElsaRen.Helpers;
 using Serilog.Core;
 using static ElsaRen.Helpers.ProgramHelpers;
 
-namespace ElsaRen.Program.Schedualing;
+namespace ElsaRen.Program.Scheduling;
 
 /// <summary>
 /// Schedule events are kept twice: as a Quartz job in "group1" and as a JSON file named after the
@@ -23,7 +23,7 @@ public static class ScheduleController
 
     static ScheduleController() { log = GenerateLogger.NewLogger("Program", SeqUrl, ProcessorId); }
 
-    public static ScheduleObject AddSheduleEvent(ScheduleObject obj)
+    public static ScheduleObject AddScheduleEvent(ScheduleObject obj)
     {
         log.Information("Scheduler Received {@Obj}", obj);
         // A missing Id gets a fresh GUID, so the file name and the job's "id" data always have a
@@ -71,7 +71,7 @@ public static class ScheduleController
             file => { return JsonConvert.DeserializeObject<ScheduleObject>(FileFunctions.ReadFile(file)); }).ToList();
     }
 
-    public static void UpdateScheduleEvnet(ScheduleObject obj)
+    public static void UpdateScheduleEvent(ScheduleObject obj)
     {
         Directory.CreateDirectory("/user/Schedule");
         // GetTrigger blocks on Result, and the trigger key again comes from Name.

@@ -4,7 +4,7 @@ using ElsaRen.Helpers;
 using Newtonsoft.Json;
 using Quartz;
 
-namespace ElsaRen.Program.Schedualing
+namespace ElsaRen.Program.Scheduling
 {
     /// <summary>
     /// Runs a saved schedule event, /user/Schedule/{id}.json: when it is enabled, its actions in
@@ -45,7 +45,7 @@ namespace ElsaRen.Program.Schedualing
                         if (program.LightsAndShades.TryGetValue(p[0], out var shade)) shade.SetAreaPreset(int.Parse(p[1]));
                         break;
                     default:
-                        program.LogCreater.GenerateLogger("ScheduleJob").Warning("Unknown action {Type} in schedule {Id}", action.Type, id);
+                        program.LogCreator.GenerateLogger("ScheduleJob").Warning("Unknown action {Type} in schedule {Id}", action.Type, id);
                         break;
                 }
             }

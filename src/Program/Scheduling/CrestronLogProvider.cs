@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 using Quartz.Logging;
 using ILogger = InterfaceHelpers.ILog;
 
-namespace ElsaRen.Program.Schedualing
+namespace ElsaRen.Program.Scheduling
 {
     /// <summary>
     /// Routes Quartz.NET logging into Serilog through SeriLogBridge.
