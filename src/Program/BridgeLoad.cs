@@ -46,23 +46,23 @@ public class BridgeLoad
     /// </summary>
     public void On()
     {
-        this.Kafka.SendJoin(1, true);
+        this.Kafka.SendJoin((uint)ShadesLoadPositions.On, true);
         Thread.Sleep(500);
-        this.Kafka.SendJoin(1, false);
+        this.Kafka.SendJoin((uint)ShadesLoadPositions.On, false);
     }
 
     public void Off()
     {
-        this.Kafka.SendJoin(2, true);
+        this.Kafka.SendJoin((uint)ShadesLoadPositions.Off, true);
         Thread.Sleep(500);
-        this.Kafka.SendJoin(2, false);
+        this.Kafka.SendJoin((uint)ShadesLoadPositions.Off, false);
     }
 
     public void Stop()
     {
-        this.Kafka.SendJoin(3, true);
+        this.Kafka.SendJoin((uint)ShadesLoadPositions.Stop, true);
         Thread.Sleep(500);
-        this.Kafka.SendJoin(3, false);
+        this.Kafka.SendJoin((uint)ShadesLoadPositions.Stop, false);
     }
 
     /// <summary>
@@ -71,17 +71,17 @@ public class BridgeLoad
     /// </summary>
     public void SetLevel(int level, int ramp)
     {
-        this.Kafka.SendJoin(0, (ushort)level);
+        this.Kafka.SendJoin((uint)ShadesLoadPositions.Level, (ushort)level);
     }
 
     public void SetLevelUshort(ushort level, int ramp)
     {
-        this.Kafka.SendJoin(0, level);
+        this.Kafka.SendJoin((uint)ShadesLoadPositions.Level, level);
     }
 
     public void SetLevelPercent(int level, int ramp)
     {
-        this.Kafka.SendJoin(0, (ushort)(level ));
+        this.Kafka.SendJoin((uint)ShadesLoadPositions.Level, (ushort)(level ));
     }
 
     /// <summary>

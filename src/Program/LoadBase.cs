@@ -5,6 +5,7 @@ using Intersystem_v2.Models;
 using Microsoft.AspNetCore.SignalR;
 using Newtonsoft.Json;
 using ElsaRen.Helpers;
+using ElsaRen.Program.Lights;
 using ElsaRen.SignalR.Lights;
 using ElsaRen.SignalR.Shades;
 using Serilog.Core;
@@ -82,7 +83,7 @@ public class LoadBase: IDisposable
     {
         switch (e.Position)
         {
-            case 1:
+            case (int)LightsLoadPositions.On:
 	            if (IsLight)
 	            {
 		            ProgramHelpers.RunInHubContext<LightsControl>(context =>
@@ -98,7 +99,7 @@ public class LoadBase: IDisposable
 		            });
 	            }
                 break;
-            case 2:
+            case (int)LightsLoadPositions.Off:
 	            if (IsLight)
 	            {
 		            ProgramHelpers.RunInHubContext<LightsControl>(context =>

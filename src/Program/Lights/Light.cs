@@ -68,7 +68,7 @@ namespace ElsaRen.Program.Lights
             var eisc = ProgramHelpers.Program.GetEisc(EiscTypes.Lights);
 
             // Position 0 carries the area level; the value is sent unscaled.
-            eisc.StringInput[AreaLine].StringValue = AreaIntersystem.EncodeAnalog(level, 0);
+            eisc.StringInput[AreaLine].StringValue = AreaIntersystem.EncodeAnalog(level, (int)LightsAreaPositions.SetLevel);
         }
 
         // Set light level to scaled value from 0-65535 to 0-100
@@ -79,7 +79,7 @@ namespace ElsaRen.Program.Lights
 
             var eisc = ProgramHelpers.Program.GetEisc(EiscTypes.Lights);
 
-            eisc.StringInput[AreaLine].StringValue = AreaIntersystem.EncodeAnalog(scale.GetScale(level), 0);
+            eisc.StringInput[AreaLine].StringValue = AreaIntersystem.EncodeAnalog(scale.GetScale(level), (int)LightsAreaPositions.SetLevel);
         }
 
         // Set lighting preset
@@ -117,9 +117,9 @@ namespace ElsaRen.Program.Lights
 
             // Red, green and blue go on analog positions 13, 14 and 15 of the same line, one
             // string write each.
-            eisc.StringInput[AreaLine].StringValue = intersystem.EncodeAnalog(redLevel, 13);
-            eisc.StringInput[AreaLine].StringValue = intersystem.EncodeAnalog(greenLevel, 14);
-            eisc.StringInput[AreaLine].StringValue = intersystem.EncodeAnalog(blueLevel, 15);
+            eisc.StringInput[AreaLine].StringValue = intersystem.EncodeAnalog(redLevel, (int)LightsAreaPositions.RedLevel);
+            eisc.StringInput[AreaLine].StringValue = intersystem.EncodeAnalog(greenLevel, (int)LightsAreaPositions.GreenLevel);
+            eisc.StringInput[AreaLine].StringValue = intersystem.EncodeAnalog(blueLevel, (int)LightsAreaPositions.BlueLevel);
         }
 
         // Set level of load to scaled value from 0-65535 to 0-100
@@ -131,7 +131,7 @@ namespace ElsaRen.Program.Lights
             var load = Loads[loadid];
             var eisc = ProgramHelpers.Program.GetEisc(EiscTypes.Lights);
 
-            eisc.StringInput[load.LoadLine].StringValue = load.LoadIntersystem.EncodeAnalog(scale.GetScale(level), 0);
+            eisc.StringInput[load.LoadLine].StringValue = load.LoadIntersystem.EncodeAnalog(scale.GetScale(level), (int)LightsLoadPositions.Level);
         }
 
         // Get the level of load
@@ -161,7 +161,7 @@ namespace ElsaRen.Program.Lights
         public void SetLoadLevelActual(string loadid, int level)
         {
             var eisc = ProgramHelpers.Program.GetEisc(EiscTypes.Lights);
-            eisc.StringInput[Loads[loadid].LoadLine].StringValue = Loads[loadid].LoadIntersystem.EncodeAnalog(level, 0);
+            eisc.StringInput[Loads[loadid].LoadLine].StringValue = Loads[loadid].LoadIntersystem.EncodeAnalog(level, (int)LightsLoadPositions.Level);
         }
 
         public void SetLoadRGB(string loadid, int redValue, int greenValue, int blueValue)
@@ -169,9 +169,9 @@ namespace ElsaRen.Program.Lights
             var eisc = ProgramHelpers.Program.GetEisc(EiscTypes.Lights);
             // Load colour positions are 3 for red, 5 for green and 4 for blue; the order differs
             // from the area positions.
-            eisc.StringInput[Loads[loadid].LoadLine].StringValue = Loads[loadid].LoadIntersystem.EncodeAnalog(redValue, 3);
-            eisc.StringInput[Loads[loadid].LoadLine].StringValue = Loads[loadid].LoadIntersystem.EncodeAnalog(greenValue, 5);
-            eisc.StringInput[Loads[loadid].LoadLine].StringValue = Loads[loadid].LoadIntersystem.EncodeAnalog(blueValue, 4);
+            eisc.StringInput[Loads[loadid].LoadLine].StringValue = Loads[loadid].LoadIntersystem.EncodeAnalog(redValue, (int)LightsLoadPositions.RedLevel);
+            eisc.StringInput[Loads[loadid].LoadLine].StringValue = Loads[loadid].LoadIntersystem.EncodeAnalog(greenValue, (int)LightsLoadPositions.GreenLevel);
+            eisc.StringInput[Loads[loadid].LoadLine].StringValue = Loads[loadid].LoadIntersystem.EncodeAnalog(blueValue, (int)LightsLoadPositions.BlueLevel);
         }
 
         #region Intersystem Handlers

@@ -59,29 +59,29 @@ public class Shade
     }
 
     /// <summary>
-    /// Area open, close and stop pulse digital joins 0x0b, 0x0c and 0x0d for half a second.
+    /// Area open, close and stop pulse their digital joins for half a second.
     /// </summary>
     public bool SetAllLoadsOpen()
     {
-        this.Kafka.SendJoin(0x0b, true);
+        this.Kafka.SendJoin((uint)ShadesAreaPositions.Open, true);
         Thread.Sleep(500);
-        this.Kafka.SendJoin(0x0b, false);
+        this.Kafka.SendJoin((uint)ShadesAreaPositions.Open, false);
         return true;
     }
 
     public bool SetAllLoadsClose()
     {
-        this.Kafka.SendJoin(0x0c, true);
+        this.Kafka.SendJoin((uint)ShadesAreaPositions.Close, true);
         Thread.Sleep(500);
-        this.Kafka.SendJoin(0x0c, false);
+        this.Kafka.SendJoin((uint)ShadesAreaPositions.Close, false);
         return true;
     }
 
     public bool SetAllLoadsStop()
     {
-        this.Kafka.SendJoin(0x0d, true);
+        this.Kafka.SendJoin((uint)ShadesAreaPositions.Stop, true);
         Thread.Sleep(500);
-        this.Kafka.SendJoin(0x0d, false);
+        this.Kafka.SendJoin((uint)ShadesAreaPositions.Stop, false);
         return true;
     }
 
@@ -96,7 +96,7 @@ public class Shade
 
     public void SetAreaLevelActual(int level)
     {
-	    this.Kafka.SendJoin(0, (ushort)level); 
+	    this.Kafka.SendJoin((uint)ShadesAreaPositions.SetLevel, (ushort)level); 
     }
 
     /// <summary>
@@ -106,7 +106,7 @@ public class Shade
     public void SetAreaLevelPercent(int level)
     {
         QSCDriver.Helpers.AnalogScaler scaler = new AnalogScaler(0, 65535, 0, 100);
-	    this.Kafka.SendJoin(0, (ushort)scaler.GetScale(level));
+	    this.Kafka.SendJoin((uint)ShadesAreaPositions.SetLevel, (ushort)scaler.GetScale(level));
     }
 
     /// <summary>
