@@ -81,7 +81,7 @@ public class BridgeLoad
 
     public void SetLevelPercent(int level, int ramp)
     {
-        this.Kafka.SendJoin((uint)ShadesLoadPositions.Level, (ushort)(level ));
+        this.Kafka.SendJoin((uint)ShadesLoadPositions.Level, (ushort)level);
     }
 
     /// <summary>
@@ -120,8 +120,7 @@ public class BridgeLoad
             // Only the LoadLevel analog join updates the cache and notifies clients; other analog
             // joins are ignored.
             case bridge_common.JoinType.Analog:
-                ShadesLoadPositions analogJoin = (ShadesLoadPositions)obj.JoinNumber;
-                switch (analogJoin)
+                switch ((ShadesLoadPositions)obj.JoinNumber)
                 {
                     case ShadesLoadPositions.Level:
                         LoadLevels = obj.UShortValue;

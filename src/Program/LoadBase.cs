@@ -23,7 +23,7 @@ public class LoadBase: IDisposable
     {
         log = CrestronSink.GenerateLogger.NewLogger("Loads", ProgramHelpers.SeqUrl, ProgramHelpers.ProcessorId);
         // Each load gets its own Intersystem logger named after its id.
-        LoadIntersystem = new Intersystem((InterfaceHelpers.ILog)new SeriLogBridge("Load " + id));
+        LoadIntersystem = new Intersystem(new SeriLogBridge("Load " + id));
         LoadIntersystem.ReceivedAnalog += Its_ReceivedAnalog;
         LoadIntersystem.ReceivedDigital += Its_ReceivedDigital;
         Id = id;

@@ -218,15 +218,15 @@ namespace ElsaRen.Program.Handheld_Remotes
         /// </summary>
         protected void AddHoldAction(IConvertible join, Action method)
         {
-            if (Panel.BooleanOutput[(uint) Convert.ToUInt16(join)].UserObject == null)
+            if (Panel.BooleanOutput[Convert.ToUInt16(join)].UserObject == null)
             {
-                Panel.BooleanOutput[(uint) Convert.ToUInt16(join)].UserObject = new PressesObject {Hold = method};
+                Panel.BooleanOutput[Convert.ToUInt16(join)].UserObject = new PressesObject {Hold = method};
             }
             else
             {
-                var o = (PressesObject) Panel.BooleanOutput[(uint) Convert.ToUInt16(join)].UserObject;
+                var o = (PressesObject) Panel.BooleanOutput[Convert.ToUInt16(join)].UserObject;
                 o.Hold = method;
-                Panel.BooleanOutput[(uint) Convert.ToUInt16(join)].UserObject = o;
+                Panel.BooleanOutput[Convert.ToUInt16(join)].UserObject = o;
             }
         }
 
@@ -405,16 +405,15 @@ namespace ElsaRen.Program.Handheld_Remotes
                     return;
                 }
 
-                var popProcess = objectToProcess;
                 if (args.Sig.BoolValue)
                 {
                     // A bound Hold takes over the press: Press is not run at all for that signal,
                     // only the hold timer is started.
-                    if (popProcess.Hold == null)
+                    if (objectToProcess.Hold == null)
                     {
-                        if (popProcess.Press != null)
+                        if (objectToProcess.Press != null)
                         {
-                            popProcess.Press();
+                            objectToProcess.Press();
                         }
                     }
                     else
@@ -424,7 +423,7 @@ namespace ElsaRen.Program.Handheld_Remotes
                         // HoldAction.
                         HoldTimer?.Dispose();
                         HoldTimer = new CTimer(HoldPress, 500); //wait 500ms
-                        HoldAction = popProcess.Hold;
+                        HoldAction = objectToProcess.Hold;
                     }
                 }
                 else
@@ -438,9 +437,9 @@ namespace ElsaRen.Program.Handheld_Remotes
                     // next press starts clean.
                     if (!HoldTriggered)
                     {
-                        if (popProcess.Release != null)
+                        if (objectToProcess.Release != null)
                         {
-                            popProcess.Release();
+                            objectToProcess.Release();
                         }
                     }
 
@@ -464,15 +463,13 @@ namespace ElsaRen.Program.Handheld_Remotes
                     return;
                 }
 
-                var popProcess = objectToProcess;
-
                 if (args.Sig.BoolValue)
                 {
-                    if (popProcess.Hold == null)
+                    if (objectToProcess.Hold == null)
                     {
-                        if (popProcess.Press != null)
+                        if (objectToProcess.Press != null)
                         {
-                            popProcess.Press();
+                            objectToProcess.Press();
                         }
                     }
                     else
@@ -480,7 +477,7 @@ namespace ElsaRen.Program.Handheld_Remotes
                         HoldTimer?.Dispose();
                         HoldTimer = new CTimer(HoldPress, 500); //wait 500ms
 
-                        HoldAction = popProcess.Hold;
+                        HoldAction = objectToProcess.Hold;
                     }
                 }
                 else
@@ -495,9 +492,9 @@ namespace ElsaRen.Program.Handheld_Remotes
                     HoldAction = null;
                     if (!HoldTriggered)
                     {
-                        if (popProcess.Release != null)
+                        if (objectToProcess.Release != null)
                         {
-                            popProcess.Release();
+                            objectToProcess.Release();
                         }
                     }
 

@@ -15,8 +15,6 @@ namespace ElsaRen.Program.Shades;
 /// </summary>
 public class Shade
 {
-    private string id;
-
     public Shade()
     {
         Log = CrestronSink.GenerateLogger.NewLogger("Loads", Helpers.ProgramHelpers.SeqUrl, Helpers.ProgramHelpers.ProcessorId);
@@ -24,7 +22,7 @@ public class Shade
         Loads = new Dictionary<string, BridgeLoad>();
     }
 
-    public string Id { get => id; set => id = value; }
+    public string Id { get; set; }
     public int ActivePreset { get; set; }
 
     public uint AreaLine { get; set; }

@@ -37,14 +37,14 @@ namespace ElsaRen.Program.VideoComponents
                 // Registration failure is reported through CommunicationError, but subscribers
                 // cannot yet be attached inside the constructor, so it only fires if the event is
                 // already non-null.
-                CommunicationError?.Invoke(this, new GenericEventArgs(0, 0, string.Empty, (ushort)0, (ushort)0));
+                CommunicationError?.Invoke(this, new GenericEventArgs(0, 0, string.Empty, 0, 0));
             }
         }
 
         private void DecoderOnOnlineStatusChange(GenericBase currentdevice, OnlineOfflineEventArgs args)
         {
             // DValue is 1 when the decoder comes online and 0 when it goes offline.
-            CommunicationError?.Invoke(this, new GenericEventArgs(0, 0, string.Empty, (ushort)0, Convert.ToUInt16(args.DeviceOnLine)));
+            CommunicationError?.Invoke(this, new GenericEventArgs(0, 0, string.Empty, 0, Convert.ToUInt16(args.DeviceOnLine)));
         }
 
         public string Id { get; set; }
@@ -103,7 +103,6 @@ namespace ElsaRen.Program.VideoComponents
         public void VideoOff()
         {
             Decoder.HdmiOut.OutputDisable();
-            return;
         }
 
         public void SerialSend(string serialData)

@@ -63,7 +63,7 @@ namespace ElsaRen.SignalR.RoomCombine
                 {
                     Status = "Success",
                     Message = new List<object>() { }
-                }; ;
+                };
             }
             catch (Exception ex)
             {
@@ -173,7 +173,7 @@ namespace ElsaRen.SignalR.RoomCombine
                 {
                     Status = "Success",
                     Message = new List<object>() { new { WallStatus = cbn.GetWallConfigStatus(wall) } }
-                }; ;
+                };
             }
             catch (Exception ex)
             {

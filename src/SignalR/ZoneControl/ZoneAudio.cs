@@ -144,16 +144,14 @@ namespace ElsaRen.SignalR.ZoneControl
 
 			try
 			{
-				var zoneId = zoneid;
-
-				if (!Program.Zones.ContainsKey(zoneId))
+				if (!Program.Zones.ContainsKey(zoneid))
 				{
 					message = new List<object>
 					{
 							new {Error = "Room not found"},
 							new { Available_Zones = Program.Zones.Keys.ToList() }
 					};
-					log.Error($"Unable to find room with ID {zoneId}");
+					log.Error($"Unable to find room with ID {zoneid}");
 					return new CwsResponse
 					{
 						Status = status,
@@ -161,7 +159,7 @@ namespace ElsaRen.SignalR.ZoneControl
 					};
 				}
 
-				var zone = Program.Zones[zoneId];
+				var zone = Program.Zones[zoneid];
 
 				status = "Success";
 				message = new List<object>
@@ -314,7 +312,7 @@ namespace ElsaRen.SignalR.ZoneControl
 		public async Task<CwsResponse> SetAudioRoute(string zoneid, string sourceid)
 		{
 			var status = "Error";
-			List<object> message; ;
+			List<object> message;
 			try
 			{
 				// The all-zero source id is the "route off" request, so it is handled before the
